@@ -1,0 +1,10 @@
+namespace A{
+	/// <summary>
+	/// Implicit values 0 to 2.
+	/// </summary>
+	public enum ENW{
+		II,
+		AI,
+		FI
+	}
+}

@@ -1,0 +1,12 @@
+namespace A { 
+	/// <summary>
+	/// Sealed singleton; II is the single instance.
+	/// </summary>
+	internal sealed class IFO
+	{
+		/// <summary>
+		/// readonly, so II cannot be reassigned after type initialisation.
+		/// </summary>
+		internal static readonly IFO II = new IFO();
+	}
+}

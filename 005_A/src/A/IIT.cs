@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class IIT
+    {
+        internal static readonly IIT RI;
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class KIT
+    {
+        protected internal static readonly KIT RI;
+    }
+}

@@ -1,0 +1,9 @@
+namespace A
+{
+	/// <summary>
+	/// Has no members.
+	/// </summary>
+	internal sealed class LRT
+	{
+	}
+}

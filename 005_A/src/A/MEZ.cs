@@ -1,0 +1,10 @@
+namespace A
+{
+    public enum MEZ
+    {
+        /// <summary>
+        /// Implicit values run 0 to 4.
+        /// </summary>
+        RI, II, BI, QI, WI
+    }
+}

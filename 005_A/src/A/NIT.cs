@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class NIT
+    {
+        protected internal static readonly NIT RI;
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class OIT
+    {
+        protected internal static readonly OIT RI;
+    }
+}

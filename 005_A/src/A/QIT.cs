@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class QIT
+    {
+        internal static readonly QIT RI;
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class SIT
+    {
+        protected internal static readonly SIT RI;
+    }
+}

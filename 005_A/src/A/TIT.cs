@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class TIT
+    {
+        protected internal static readonly TIT RI;
+    }
+}

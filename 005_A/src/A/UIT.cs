@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class UIT
+    {
+        internal static readonly UIT RI;
+    }
+}

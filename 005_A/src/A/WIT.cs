@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class WIT
+    {
+        protected internal static readonly WIT RI;
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class ZIT
+    {
+        protected internal static readonly ZIT RI;
+    }
+}

@@ -1,0 +1,16 @@
+namespace HidSharp
+{
+    /// <summary>
+    /// Turns a value into bytes; paired with ValueDeserializer.
+    /// </summary>
+    public delegate byte[] ValueSerializer(object value);
+
+    public delegate void DataValueCallback(DataValue dataValue);
+
+    public delegate bool DeviceFilter(Device device);
+
+    /// <summary>
+    /// Rebuilds a value from bytes produced by a ValueSerializer.
+    /// </summary>
+    public delegate object ValueDeserializer(byte[] buffer);
+}

@@ -1,0 +1,12 @@
+namespace HidSharp
+{
+	internal sealed class ZNW
+	{
+		/// <summary>
+		/// Holds no state.
+		/// </summary>
+		public ZNW()
+		{
+		}
+	}
+}
