@@ -349,8 +349,14 @@ class Program
         Dictionary<string, string> matcher = new Dictionary<string, string>();
         Dictionary<string, string> typer = new Dictionary<string, string>();
         Dictionary<string, string> descr = new Dictionary<string, string>();
-        // Memory names declared by .MEM in library code. This list is never cleared, so names from
-        // earlier expansions stay in it for later ones.
+        // Looks a name up in matcher with one trailing '#' or '!' set aside and put back: with BUF
+        // mapped to BUF_12, "BUF#" gives "BUF_12#". A name that is no key gives null.
+        Func<string, string> matchname = v =>
+        {
+            string sfx = (v.EndsWith("#") || v.EndsWith("!")) ? v.Substring(v.Length - 1) : "";
+            return matcher.TryGetValue(v.Substring(0, v.Length - sfx.Length), out string m) ? m + sfx : null;
+        };
+        // Memory names declared by .MEM in the library code of the sub being expanded.
         List<string> memlist = new List<string>();
         // For these jump opcodes, the last parameter token is a label and gets the same
         // line-number suffix that library labels get.
@@ -543,6 +549,7 @@ class Program
                                 // Cleared for each matched sub, so parameters and .MEM names from
                                 // an earlier expansion do not leak into this one.
                                 matcher.Clear();
+                                memlist.Clear();
                                 typer.Clear();
                                 descr.Clear();
 
@@ -716,7 +723,8 @@ class Program
                                                                 // Scans from the end, so only the last Param token
                                                                 // is suffixed: "JZ ACC, LOOP" expanded from line 12
                                                                 // becomes "JZ ACC, LOOP_12", matching the renamed
-                                                                // label.
+                                                                // label. A parameter is left for the substitution
+                                                                // below, so it becomes the caller's label as given.
                                                                 for (int i = si.Count() - 1; i > labeloffset; i--)
                                                                 {
                                                                     tval = si[i];
@@ -724,7 +732,7 @@ class Program
                                                                     {
                                                                         LineParse.Token lpt = si[i];
                                                                         tval = si[i];
-                                                                        lpt.Value = tval.Value.Trim() + "_" + linenum.ToString();
+                                                                        lpt.Value = matcher.ContainsKey(tval.Value.Trim()) ? tval.Value.Trim() : tval.Value.Trim() + "_" + linenum.ToString();
                                                                         si[i] = lpt;
                                                                         break;
                                                                     }
@@ -864,14 +872,14 @@ class Program
                                                                                 }
                                                                                 if (v2.Type.Equals(ShuntingYard.TokenType.Variable))
                                                                                 {
-                                                                                    if (matcher.ContainsKey(v2.Value))
+                                                                                    if (matchname(v2.Value) != null)
                                                                                     {
                                                                                         if (bloud)
                                                                                         {
-                                                                                            Console.WriteLine("Replacing: " + matcher[v2.Value.Trim()]);
+                                                                                            Console.WriteLine("Replacing: " + matchname(v2.Value));
                                                                                         }
-                                                                                        tlog = tlog + " -- matching " + v2.ToString() + " with " + matcher[v2.Value.Trim()];
-                                                                                        si2.Add(new ShuntingYard.Token(ShuntingYard.TokenType.Variable, matcher[v2.Value.Trim()]));
+                                                                                        tlog = tlog + " -- matching " + v2.ToString() + " with " + matchname(v2.Value);
+                                                                                        si2.Add(new ShuntingYard.Token(ShuntingYard.TokenType.Variable, matchname(v2.Value)));
                                                                                     }
                                                                                     else
                                                                                     {
@@ -992,6 +1000,14 @@ class Program
 
                                                         // directive processing: .MEM, .SREG, .MREG, .CREG and .EQU
                                                         tlog = "";
+                                                        // A value holding an expression gets its parameters
+                                                        // substituted the same way as instruction operands.
+                                                        if (si.Count() > 2 && si[2].Value.IndexOfAny(mathops.ToCharArray()) >= 0)
+                                                        {
+                                                            LineParse.Token texpr = si[2];
+                                                            texpr.Value = string.Concat(new ShuntingYard().Tokenize(new StringReader(texpr.Value)).Select(v2 => v2.Type == ShuntingYard.TokenType.Variable ? matchname(v2.Value) ?? v2.Value : v2.Value));
+                                                            si[2] = texpr;
+                                                        }
                                                         // Directive lines are rebuilt with single spaces
                                                         // between tokens, not with the tab and comma layout
                                                         // used for instructions.
@@ -1166,7 +1182,7 @@ class Program
         Console.Write("FXCore Preprocessor " + asmrel + " Help" + Environment.NewLine);
         Console.Write("Usage: " + progname + " -l LibraryPath filename OR -d library_file.fxl" + Environment.NewLine);
         Console.Write("-l LibraryPath : Set the path to the .fxl libraries" + Environment.NewLine);
-        Console.Write("After assembly the preprocessor will write a .lst file showing any errors and a new source file in the form filename.fxo." + Environment.NewLine);
+        Console.Write("After assembly the preprocessor will write a .fpl file showing any errors and a new source file in the form filename.fxo." + Environment.NewLine);
         if (iswindows)
         {
             Console.Write("Example: " + progname + " -l C:\\Users\\name\\FXCoreLibs my_prg.fxc" + Environment.NewLine);
@@ -1176,7 +1192,7 @@ class Program
             Console.Write("Example: " + progname + " -l /Users/path/to/libs/FXCoreLibs my_prg.fxc" + Environment.NewLine);
         }
 
-        Console.Write("will result in the files my_prg_proc.lst and my_prg.fxo being generated which can then be run through the assembler" + Environment.NewLine);
+        Console.Write("will result in the files my_prg.fpl and my_prg.fxo being generated which can then be run through the assembler" + Environment.NewLine);
         Console.WriteLine("-d library_file.fxl : Dump the name, description, subroutines and parameters from a library file.");
     }
 }
