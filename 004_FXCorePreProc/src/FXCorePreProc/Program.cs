@@ -1155,8 +1155,9 @@ class Program
                             }
                             tval = tlist[i];
                             // Ordinary source is uppercased, the same as expanded library code, so
-                            // the output has one case throughout.
-                            fwrite.Write(tval.Value.ToUpper());
+                            // the output has one case throughout. A block comment goes out as
+                            // "//" lines, the comment form the assembler reads.
+                            fwrite.Write(tval.Type == LineParse.TokenType.BlockComment ? "//" + tval.Value.ToUpper().Replace(Environment.NewLine, Environment.NewLine + "//") : tval.Value.ToUpper());
                         }
                         fwrite.Write(Environment.NewLine);
                     }
