@@ -29,13 +29,12 @@ internal static class DeviceManager
         updateChecker = new UpdateChecker(Assembly.GetExecutingAssembly().GetName().Version, "HSFWControl");
     }
 
-    internal static FluentThemeMode CurrentFluentThemeMode
+    internal static ThemeVariant CurrentFluentThemeMode
     {
         get
         {
-            // Assumes the first application style is the FluentTheme declared in App.axaml;
-            // reordering styles makes this cast yield null.
-            return (Application.Current.Styles[0] as FluentTheme).Mode;
+            // The theme variant in force for the application.
+            return Application.Current.ActualThemeVariant;
         }
     }
     /// <summary>

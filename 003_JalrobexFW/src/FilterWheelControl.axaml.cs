@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
+using Avalonia.Styling;
 using Avalonia.Themes.Fluent;
 using Avalonia.Threading;
 using FilterWheelManager;
@@ -65,7 +66,7 @@ public partial class FilterWheelControl : UserControl
                 {
                     (x as Button).Foreground = Brushes.Green;
                 }
-                else if (DeviceManager.CurrentFluentThemeMode == FluentThemeMode.Dark)
+                else if (DeviceManager.CurrentFluentThemeMode == ThemeVariant.Dark)
                 {
                     (x as Button).Foreground = Brushes.White;
                 }
@@ -281,7 +282,7 @@ public partial class FilterWheelControl : UserControl
                 }
             }
 
-            DeviceSelection.Items = newDevices;
+            DeviceSelection.ItemsSource = newDevices;
             try
             {
                 var connection = DeviceManager.Settings.GetConnectionString(Index);

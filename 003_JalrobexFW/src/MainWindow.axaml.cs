@@ -10,14 +10,12 @@ using Avalonia.LogicalTree;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
+using Avalonia.Styling;
 using Avalonia.Themes;
 using Avalonia.Themes.Fluent;
 
 using ASCOM.Common;
-using ASCOM.Common.Alpaca;
-using ASCOM.Controls;
 using ASCOM.Tools;
-using ASCOM.JalrobexFilterWheel;
 
 using Avalonia.Markup.Xaml.Converters;
 using Avalonia.VisualTree;
@@ -51,13 +49,13 @@ public class MainWindow : Window
         {
             if (DeviceManager.Settings.DarkMode)
             {
-                (Application.Current.Styles[0] as FluentTheme).Mode = FluentThemeMode.Dark;
+                Application.Current.RequestedThemeVariant = ThemeVariant.Dark;
                 // The border colour is set to contrast with the theme's background.
                 ControlBorder.BorderBrush = Brushes.White;
             }
             else
             {
-                (Application.Current.Styles[0] as FluentTheme).Mode = FluentThemeMode.Light;
+                Application.Current.RequestedThemeVariant = ThemeVariant.Light;
                 ControlBorder.BorderBrush = Brushes.Black;
             }
         }
@@ -99,9 +97,7 @@ public class MainWindow : Window
         panel.Children.Add(FWC);
         TI.Content = panel;
 
-        // Items is replaced with a new sequence that has the tab appended, rather than being
-        // modified in place.
-        DeviceTabs.Items = DeviceTabs.Items.OfType<object>().Concat(new object[] { TI });
+        DeviceTabs.Items.Add(TI);
 
         FW_Controls.Children.Add(DeviceTabs);
     }
@@ -157,11 +153,11 @@ public class MainWindow : Window
         DeviceCount++;
         UpdateUI();
 
-        var fwc = new FilterWheelControl(devNum: DeviceCount );
+        var fwc = new FilterWheelControl(index: DeviceCount );
         var TI = new TabItem() { Header = $"Wheel {DeviceCount}", FontSize = 12 };
         TI.Content = fwc;
 
-        DeviceTabs.Items = DeviceTabs.Items.OfType<object>().Concat(new object[] { TI });
+        DeviceTabs.Items.Add(TI);
     }
 
     private void RemoveDevice(object sender, RoutedEventArgs e)
@@ -170,7 +166,7 @@ public class MainWindow : Window
         {
             DeviceCount--;
             (DeviceTabs.Items.OfType<TabItem>().Last().Content as FilterWheelControl).RemoveDevice();
-            DeviceTabs.Items = DeviceTabs.Items.OfType<object>().SkipLast(1);
+            DeviceTabs.Items.RemoveAt(DeviceTabs.Items.Count - 1);
         }
         try { DeviceManager.Settings.DeviceCount = DeviceCount; } catch (Exception ex) { Logging.Log.LogError(ex.Message); }
         // When the count drops to 1, this returns to single mode.
@@ -202,13 +198,13 @@ public class MainWindow : Window
         // header selects light.
         if ((sender as MenuItem).Header.ToString().Contains("Dark"))
         {
-            (Application.Current.Styles[0] as FluentTheme).Mode = FluentThemeMode.Dark;
+            Application.Current.RequestedThemeVariant = ThemeVariant.Dark;
             DeviceManager.Settings.DarkMode = true;
             ControlBorder.BorderBrush = Brushes.White;
         }
         else
         {
-            (Application.Current.Styles[0] as FluentTheme).Mode = FluentThemeMode.Light;
+            Application.Current.RequestedThemeVariant = ThemeVariant.Light;
             DeviceManager.Settings.DarkMode = false;
             ControlBorder.BorderBrush = Brushes.Black;
         }

@@ -23,7 +23,7 @@ namespace Jalrobex.FW
         public SequenceStep()
         {
             InitializeComponent();
-            StepType.Items = Enum.GetValues(typeof(Jalrobex.FW.Sequencer.Commands)).Cast<Jalrobex.FW.Sequencer.Commands>();
+            StepType.ItemsSource = Enum.GetValues(typeof(Jalrobex.FW.Sequencer.Commands)).Cast<Jalrobex.FW.Sequencer.Commands>();
 
         }
         /// <summary>
@@ -33,7 +33,7 @@ namespace Jalrobex.FW
         internal SequenceStep(Step step, int maxFilters)
         {
             InitializeComponent();
-            StepType.Items = Enum.GetValues(typeof(Jalrobex.FW.Sequencer.Commands)).Cast<Jalrobex.FW.Sequencer.Commands>();
+            StepType.ItemsSource = Enum.GetValues(typeof(Jalrobex.FW.Sequencer.Commands)).Cast<Jalrobex.FW.Sequencer.Commands>();
 
             MaxFilters = maxFilters;
             CurrentStep = step;

@@ -77,7 +77,8 @@ internal class UpdateChecker
     {
         try
         {
-            const string locationOfWeblink = "http://updates.example/astronomy/software/download/ascom/CurrentAppVersion.xml";
+            // JALROBEX_FW_UPDATE_URL points the check elsewhere (e.g. a file:// URL or a local server).
+            string locationOfWeblink = Environment.GetEnvironmentVariable("JALROBEX_FW_UPDATE_URL") ?? "http://updates.example/astronomy/software/download/ascom/CurrentAppVersion.xml";
             using XmlReader reader = XmlReader.Create(locationOfWeblink, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore });
             XDocument xmlDoc = XDocument.Load(reader);
             // Each lookup needs exactly one matching element under versionGetter/ProductName.
