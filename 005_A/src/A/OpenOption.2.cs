@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using OpenOptionDeserializer = HidSharp.DataBytesToObject;
+using OpenOptionSerializer = HidSharp.ObjectToDataBytes;
 
-namespace A
+namespace HidSharp
 {
 	/// <summary>
 	/// A process-wide registry of options keyed by Guid. Each Guid maps to exactly one instance, so

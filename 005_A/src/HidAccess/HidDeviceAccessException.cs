@@ -6,8 +6,6 @@ using System.Runtime.CompilerServices;
 
 using HidSharp;
 
-using rjgSLbyfRAhHil45esG;
-
 namespace HidAccess; 
 
 /// <summary>
@@ -17,6 +15,12 @@ internal sealed class HidDeviceAccessException : UnauthorizedAccessException, ID
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private Device device;
+
+	public HidDeviceAccessException(Device device, string message)
+		: base(message)
+	{
+		Device = device;
+	}
 
 	public Device Device
 	{

@@ -3,8 +3,8 @@ using HidSharp.Platform;
 
 namespace HidSharp
 {
-    sealed class DeviceList
+    public sealed partial class DeviceList
     {
-        internal readonly static DeviceList Local = new DeviceList();
+        public readonly static DeviceList Local = new DeviceList();
     }
 }

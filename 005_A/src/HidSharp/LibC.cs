@@ -74,7 +74,7 @@ namespace HidSharp
         protected internal static readonly ReportTable Instance;
     }
 
-    internal sealed class StringTable
+    internal sealed partial class StringTable
     {
         protected internal static readonly StringTable Instance;
     }

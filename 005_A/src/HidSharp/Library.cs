@@ -9,6 +9,7 @@ using System.Threading;
 
 namespace HidSharp
 {
+#if LIBRARY_REPORT_TREE // A report tree from another version (DeviceInputParser, Library, SpecBehavior, Device, ReportDescriptor) whose item types no file holds; the Reports/ model is built.
     /// <summary>
     /// Holds one flat array of value slots covering every input report of a device. After each
     /// parse it queues the indices of the slots whose value changed.
@@ -660,6 +661,7 @@ namespace HidSharp
         this.tagOverrides.Remove(schema);
       }
     }
+#endif
 
     internal sealed class Result<T> : IAsyncResult
     {
@@ -988,17 +990,17 @@ namespace HidSharp
     /// <summary>
     /// Indicates an error with regard to a PathDevice.
     /// </summary>
-    internal sealed class PathIOException : IOException, IPath
+    internal sealed class PathIOException : IOException, IDeviceHolder
     {
-      private PathDevice device;
+      private Device device;
 
-      public PathIOException(PathDevice device, string message)
+      public PathIOException(Device device, string message)
         : base(message)
       {
         this.Device = device;
       }
 
-      public PathIOException(PathDevice device, string message, int hresult)
+      public PathIOException(Device device, string message, int hresult)
         : base(message, hresult)
       {
         this.Device = device;
@@ -1007,7 +1009,7 @@ namespace HidSharp
       /// <summary>
       /// The device object associated with the exception.
       /// </summary>
-      public PathDevice Device
+      public Device Device
       {
         get
         {

@@ -6,7 +6,7 @@ namespace HidSharp
     using System.Reflection;
     using System.Runtime.InteropServices;
 
-    internal static class NativeMethods
+    internal static partial class NativeMethods
     {
         public const uint IGNBRK = 0x1;
         public const uint BRKINT = 0x2;

@@ -5,8 +5,9 @@ namespace HidSharp
     /// <summary>
     /// Per-open options; an unset option reads as its default value.
     /// </summary>
-    public sealed class OpenConfiguration
+    public sealed partial class OpenConfiguration
     {
+#if OPENCONFIGURATION_REPEAT // These members repeat OpenConfiguration.cs; this part adds GetOptionsList.
         Dictionary<OpenOption, object> _options;
 
         public OpenConfiguration()
@@ -27,11 +28,13 @@ namespace HidSharp
             return value;
         }
 
+#endif
         public IEnumerable<OpenOption> GetOptionsList()
         {
             return _options.Keys;
         }
 
+#if OPENCONFIGURATION_REPEAT
         public bool IsOptionSet(OpenOption option)
         {
             Throw.If.Null(option);
@@ -56,5 +59,6 @@ namespace HidSharp
                 _options.Remove(option);
             }
         }
+#endif
     }
 }

@@ -6,7 +6,7 @@ namespace HidSharp {
     /// <summary>
     /// A map of option settings. An unset option reads as its DefaultValue.
     /// </summary>
-    public sealed class OpenConfiguration : ICloneable {
+    public sealed partial class OpenConfiguration : ICloneable {
         private readonly Dictionary<OpenOption, object> _options;
 
         public OpenConfiguration () {

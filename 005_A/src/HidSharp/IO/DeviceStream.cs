@@ -24,9 +24,9 @@ namespace HidSharp.IO
         /// <summary>
         /// The device argument is validated before it is stored.
         /// </summary>
-        protected DeviceStream(PGR device)
+        protected DeviceStream(Device device)
         {
-            ISR.FX<PGR>(ESR.FX, device);
+            Throw.If.Null(device);
             Device = device;
         }
 
@@ -40,7 +40,7 @@ namespace HidSharp.IO
             }
             catch (Exception e)
             {
-                QHR.FX(GMR.FX(2461), (object)e);
+                HidSharpDiagnostics.Trace(GMR.FX(2461), (object)e);
             }
             base.Dispose(disposing);
         }
@@ -51,30 +51,30 @@ namespace HidSharp.IO
         /// </summary>
         public override IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
-            ISR.FX<byte>(ESR.FX, buffer, offset, count);
+            Throw.If.OutOfRange(buffer, offset, count);
             // The asynchronous read simply wraps the synchronous Read; any exception it raises is
             // delivered through EndRead.
-            return VYR<int>.FX(new VYR<int>.UYR(delegate() { return Read(buffer, offset, count); }), callback, state);
+            return AsyncResult<int>.Begin(new AsyncResult<int>.Operation(delegate() { return Read(buffer, offset, count); }), callback, state);
         }
 
         public override int EndRead(IAsyncResult asyncResult)
         {
-            return VYR<int>.FX(asyncResult);
+            return AsyncResult<int>.End(asyncResult);
         }
 
         public override IAsyncResult BeginWrite(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
-            ISR.FX<byte>(ESR.FX, buffer, offset, count);
+            Throw.If.OutOfRange(buffer, offset, count);
             // Write returns nothing, so a fixed value is supplied to satisfy the int-returning
             // wrapper.
-            return VYR<int>.FX(new VYR<int>.UYR(delegate() { Write(buffer, offset, count); return LMR.FX(7248); }), callback, state);
+            return AsyncResult<int>.Begin(new AsyncResult<int>.Operation(delegate() { Write(buffer, offset, count); return LMR.FX(7248); }), callback, state);
         }
 
         public override void EndWrite(IAsyncResult asyncResult)
         {
             // Called for its side of completing the operation and rethrowing errors; the value is
             // discarded.
-            VYR<int>.FX(asyncResult);
+            AsyncResult<int>.End(asyncResult);
         }
 
         public override long Seek(long offset, SeekOrigin origin)
@@ -146,7 +146,7 @@ namespace HidSharp.IO
             get { return LMR.FX(468) != 0; }
         }
 
-        public PGR Device
+        public Device Device
         {
             get;
             private set;

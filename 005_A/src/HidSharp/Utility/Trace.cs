@@ -7,7 +7,7 @@ namespace HidSharp.Utility
 {
     internal static class InstanceGuid
     {
-        public static readonly HidGuid Value = new HidGuid("82a6eed2-9e2a-4a8a-b56c-c979b6ff601f");
+        public static readonly Guid Value = new Guid("82a6eed2-9e2a-4a8a-b56c-c979b6ff601f");
     }
 
     public static class HidSharpDiagnostics

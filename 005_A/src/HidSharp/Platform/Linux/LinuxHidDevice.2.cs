@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Libudev = HidSharp.NativeLibraryInstance;
+using LinuxHidNativeMethods = HidSharp.NativeMethods;
 
 namespace HidSharp.Platform.Linux
 {
@@ -158,7 +160,7 @@ namespace HidSharp.Platform.Linux
             int handle;
             try
             {
-                handle = HidrawStream.DeviceHandleFromPath(_path, this, (LinuxHidNativeMethods.oflag)ConstantTable.Get(200));
+                handle = HidrawStream.DeviceHandleFromPath(_path, this, (LinuxHidNativeMethods.OpenFlags)ConstantTable.Get(200));
             }
             catch (FileNotFoundException)
             {
@@ -187,7 +189,7 @@ namespace HidSharp.Platform.Linux
             finally
             {
                 // The handle is closed on every path, including the early returns.
-                LinuxHidNativeMethods.retry(() => LinuxHidNativeMethods.close(handle));
+                LinuxHidNativeMethods.Retry(() => LinuxHidNativeMethods.close(handle));
             }
         }
 

@@ -4,18 +4,19 @@ using System.IO;
 
 namespace HidSharp.Platform.Linux
 {
-    sealed class LinuxHidDevice : HidDevice
+    sealed partial class LinuxHidDevice : HidDevice
     {
         object _getInfoLock = new object();
         string _path, _fileSystemName;
         string _manufacturer, _productName, _serialNumber;
         int _vid, _pid, _version;
-        string _interfacePath;
-        int _interfaceNumber;
-        UsbInterface _interface;
         byte[] _reportDescriptor;
         int _maxInput, _maxOutput, _maxFeature;
         bool _reportsUseID;
+#if LINUXHIDDEVICE_UDEV_WRAPPER // The rest is a repeat written against a udev wrapper (Udev, Numbers, Texts) that no file holds; LinuxHidDevice.2.cs is built.
+        string _interfacePath;
+        int _interfaceNumber;
+        UsbInterface _interface;
 
         LinuxHidDevice()
         {
@@ -411,5 +412,6 @@ namespace HidSharp.Platform.Linux
                 get { return _interfaceNumber; }
             }
         }
+#endif
     }
 }

@@ -1,0 +1,2 @@
+global using HidSharp.IO;
+global using HidSharp.Utility;
