@@ -21,9 +21,9 @@ namespace HidSharp
 
         public static int LogicalFromPhysical(DataItem item, double physicalValue, double physicalMinimum, double physicalMaximum)
         {
-            // Linear map clamped to the logical range; no logical minimum is added, so with
-            // physical 0..10 and logical range 100, the value 2.5 gives 25.
-            var logicalValue = (int)Math.Round((physicalValue - physicalMinimum) * item.LogicalRange / (physicalMaximum - physicalMinimum));
+            // Linear map onto the logical range, clamped; the inverse of PhysicalFromLogical, so
+            // with physical 0..10 and logical 0..100 the value 2.5 gives 25.
+            var logicalValue = item.LogicalMinimum + (int)Math.Round((physicalValue - physicalMinimum) * item.LogicalRange / (physicalMaximum - physicalMinimum));
             return Math.Max(item.LogicalMinimum, Math.Min(item.LogicalMaximum, logicalValue));
         }
 

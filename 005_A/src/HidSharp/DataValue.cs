@@ -59,7 +59,7 @@ namespace HidSharp
             {
                 if (IsValid)
                 {
-                    if (DataItem.IsNullable)
+                    if (DataItem.HasNullState)
                     {
                         return DataConvert.IsLogicalOutOfRange(DataItem, GetLogicalValue());
                     }
@@ -91,7 +91,7 @@ namespace HidSharp
             {
                 if (!IsValid) { return Enumerable.Empty<uint>(); }
                 // Usages, strings and designators are picked by DataIndex from the item's lists.
-                return ((DescriptorItem)DataItem).Usages.GetReports(DataIndex);
+                return ((DescriptorItem)DataItem).Usages.GetValuesFromIndex(DataIndex);
             }
         }
 
@@ -100,7 +100,7 @@ namespace HidSharp
             get
             {
                 if (!IsValid) { return Enumerable.Empty<uint>(); }
-                return ((DescriptorItem)DataItem).Strings.GetReports(DataIndex);
+                return ((DescriptorItem)DataItem).Strings.GetValuesFromIndex(DataIndex);
             }
         }
 
@@ -109,7 +109,7 @@ namespace HidSharp
             get
             {
                 if (!IsValid) { return Enumerable.Empty<uint>(); }
-                return ((DescriptorItem)DataItem).Designators.GetReports(DataIndex);
+                return ((DescriptorItem)DataItem).Designators.GetValuesFromIndex(DataIndex);
             }
         }
     }

@@ -14,9 +14,9 @@ namespace HidSharp
         /// </summary>
         static readonly IList<DescriptorItem> NoChildren = new ReadOnlyCollection<DescriptorItem>(new DescriptorItem[0]);
 
-        UsbReportReceipt _usages;
-        UsbReportReceipt _strings;
-        UsbReportReceipt _designators;
+        Indexes _usages;
+        Indexes _strings;
+        Indexes _designators;
 
         public virtual IList<DescriptorItem> ChildItems
         {
@@ -29,21 +29,21 @@ namespace HidSharp
             internal set;
         }
 
-        public UsbReportReceipt Usages
+        public Indexes Usages
         {
-            get { return _usages ?? UsbReportReceipt.Empty; }
+            get { return _usages ?? Indexes.Unset; }
             set { _usages = value; }
         }
 
-        public UsbReportReceipt Strings
+        public Indexes Strings
         {
-            get { return _strings ?? UsbReportReceipt.Empty; }
+            get { return _strings ?? Indexes.Unset; }
             set { _strings = value; }
         }
 
-        public UsbReportReceipt Designators
+        public Indexes Designators
         {
-            get { return _designators ?? UsbReportReceipt.Empty; }
+            get { return _designators ?? Indexes.Unset; }
             set { _designators = value; }
         }
     }

@@ -8,7 +8,7 @@ namespace HidSharp
     public class ElementWithSubElements : Element
     {
         readonly CollectionWrapper _subElements;
-        ElementCollectionType _collectionType;
+        CollectionType _collectionType;
 
         public ElementWithSubElements()
         {
@@ -23,7 +23,7 @@ namespace HidSharp
             }
         }
 
-        public ElementCollectionType CollectionType
+        public CollectionType CollectionType
         {
             get
             {

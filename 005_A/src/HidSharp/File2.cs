@@ -7,7 +7,9 @@ namespace HidSharp
 
     public delegate void DataValueCallback(DataValue dataValue);
 
+#if FILE2_REPEAT // DeviceFilter stands in DeviceList.cs.
     public delegate bool DeviceFilter(Device device);
+#endif
 
     /// <summary>
     /// Rebuilds a value from bytes produced by a ValueSerializer.

@@ -11,6 +11,7 @@ namespace HidSharp
         Reserved = 3,
     }
 
+#if FILE9_REPEAT // Reports/ExpectedUsageType.cs holds the fuller copy.
     /// <summary>
     /// Values returned by DataItem.ExpectedUsageType.
     /// </summary>
@@ -21,6 +22,7 @@ namespace HidSharp
         OneShot = 3,
         UpDown = 4,
     }
+#endif
 
     public enum ItemIndexKind : int
     {

@@ -51,7 +51,7 @@ namespace HidSharp {
                     // fail get an empty range and are skipped when reading.
                     if (dataItem.IsArray && dataItem.LogicalMaximum - dataItem.LogicalMinimum + 1 == usageCount || !dataItem.IsArray && elementCount == usageCount) {
                         for (var elementIndex = 0; elementIndex < usageCount; elementIndex += 1) {
-                            var value = new DataValue { DataItem = dataItem, ElementIndex = elementIndex };
+                            var value = new DataValue { DataItem = dataItem, DataIndex = elementIndex };
                             // Each value starts in its reset state so the first report compares
                             // against that state rather than against zero.
                             Reset(ref value);
@@ -82,7 +82,7 @@ namespace HidSharp {
         /// gives 256), so any real reading differs from it; array items reset to 0.
         /// </summary>
         private void Reset (ref DataValue value) {
-            value.SetRawValue((!value.DataItem.IsArray) ?
+            value.SetLogicalValue((!value.DataItem.IsArray) ?
                 (value.DataItem.LogicalMaximum + 1) : 0);
         }
 
@@ -124,9 +124,9 @@ namespace HidSharp {
                     for (int elementIndex = 0, elementCount = dataItem.ElementCount; elementIndex < elementCount; elementIndex += 1) {
                         DataValue value;
                         if (dataItem.TryReadValue(readBuffer, readOffset, elementIndex, out value)) {
-                            // The slot comes from the ElementIndex that TryReadValue returns, not
+                            // The slot comes from the DataIndex that TryReadValue returns, not
                             // from the loop counter.
-                            int valueIndex = itemStart + value.ElementIndex;
+                            int valueIndex = itemStart + value.DataIndex;
                             _values[valueIndex] = value;
                         }
                     }
@@ -139,7 +139,7 @@ namespace HidSharp {
                 for (int i = start; i < end; i += 1) {
                     DataValue previousValue = _previousValues[i];
                     DataValue currentValue = _values[i];
-                    if (previousValue.GetRawValue() != currentValue.GetRawValue())
+                    if (previousValue.GetLogicalValue() != currentValue.GetLogicalValue())
                         _changedIndices.Enqueue(i);
                 }
                 return true;
@@ -188,6 +188,7 @@ namespace HidSharp {
 #endregion
     }
 
+#if JGO_REPEAT // DataValue.cs holds the DataValue that is built.
     /// <summary>
     /// Stores one raw reading along with the data item and element it belongs to. A default
     /// instance has no DataItem and counts as invalid.
@@ -279,4 +280,5 @@ namespace HidSharp {
             }
         }
     }
+#endif
 }

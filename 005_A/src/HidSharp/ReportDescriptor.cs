@@ -7,7 +7,7 @@ namespace HidSharp
     /// and feature report in bytes (the report ID byte at [0] included, also when the device uses
     /// no IDs) and whether the device numbers its reports.
     /// </summary>
-    sealed class ReportDescriptor
+    public sealed class ReportDescriptor
     {
         public ReportDescriptor(byte[] descriptor)
         {

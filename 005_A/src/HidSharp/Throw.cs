@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace HidSharp
 {
@@ -28,12 +29,49 @@ namespace HidSharp
         /// <summary>
         /// The buffer must not be null and offset..offset+count must lie inside it.
         /// </summary>
-        public Throw OutOfRange<T>(T[] buffer, int offset, int count)
+        public Throw OutOfRange<T>(IList<T> buffer, int offset, int count)
         {
             Null(buffer, "buffer");
-            if (offset < 0 || offset > buffer.Length) { throw new ArgumentOutOfRangeException("offset"); }
-            if (count < 0 || count > buffer.Length - offset) { throw new ArgumentOutOfRangeException("count"); }
+            if (offset < 0 || offset > buffer.Count) { throw new ArgumentOutOfRangeException("offset"); }
+            if (count < 0 || count > buffer.Count - offset) { throw new ArgumentOutOfRangeException("count"); }
             return this;
+        }
+
+        /// <summary>
+        /// The index must lie in 0..count-1.
+        /// </summary>
+        public Throw OutOfRange(int count, int index, string paramName = null)
+        {
+            if (index < 0 || index >= count) { throw new ArgumentOutOfRangeException(paramName); }
+            return this;
+        }
+
+        public Throw Negative(int value, string paramName = null)
+        {
+            if (value < 0) { throw new ArgumentOutOfRangeException(paramName); }
+            return this;
+        }
+
+        public Throw False(bool condition, string message = null, string paramName = null)
+        {
+            if (!condition) { throw new ArgumentException(message, paramName); }
+            return this;
+        }
+    }
+
+    /// <summary>
+    /// The same checks in the older spelling some files use.
+    /// </summary>
+    static class Check
+    {
+        public static void IsNotNull(object value, string paramName = null)
+        {
+            Throw.If.Null(value, paramName);
+        }
+
+        public static void IsTrue(bool condition)
+        {
+            Throw.If.False(condition);
         }
     }
 }

@@ -1,10 +1,11 @@
 namespace HidSharp.Reports
 {
     /// <summary>
-    /// The numbering starts at one, so zero is not a defined member.
+    /// None (0) is what a data item gives when its flags name no usage type.
     /// </summary>
     public enum ExpectedUsageType
     {
+        None = 0,
         PushButton = 1,
         ToggleButton = 2,
         OneShot = 3,

@@ -18,7 +18,7 @@ namespace HidSharp.Reports
 
 		public override bool Equals(object obj)
 		{
-			return obj is Unit ? QMR.FX(ref this, (Unit)obj) : LMR.FX(1108) != 0;
+			return obj is Unit ? Equals((Unit)obj) : LMR.FX(1108) != 0;
 		}
 
 		public bool Equals(Unit other)
@@ -35,13 +35,13 @@ namespace HidSharp.Reports
 		/// Each kind selects a 4-bit field by shifting its index left, so the kind's numeric value
 		/// fixes which nibble is read.
 		/// </summary>
-		uint GetNibble(GTR kind)
+		uint GetNibble(UnitKind kind)
 		{
 			var shift = (int)kind;
 			return (RawValue >> (shift << LMR.FX(1112) & LMR.FX(1116))) & (uint)LMR.FX(1120);
 		}
 
-		public int GetExponent(GTR kind)
+		public int GetExponent(UnitKind kind)
 		{
 			return DecodeExponent(GetNibble(kind));
 		}
@@ -60,7 +60,7 @@ namespace HidSharp.Reports
 		/// Clears the target nibble before ORing in the new value, so bits left from an earlier
 		/// value do not survive.
 		/// </summary>
-		void SetNibble(GTR kind, uint value)
+		void SetNibble(UnitKind kind, uint value)
 		{
 			var shift = (int)kind;
 			RawValue &= (uint)(LMR.FX(1136) << (shift << LMR.FX(1140) & LMR.FX(1144)));
@@ -77,15 +77,15 @@ namespace HidSharp.Reports
 			return value >= LMR.FX(1168) ? (uint)value : (uint)(value + LMR.FX(1172));
 		}
 
-		public void SetExponent(GTR kind, int value)
+		public void SetExponent(UnitKind kind, int value)
 		{
 			SetNibble(kind, EncodeExponent(value));
 		}
 
-		public ZSR MeasurementSystem { get { return (ZSR)GetNibble((GTR)LMR.FX(1176)); } set { SetNibble((GTR)LMR.FX(1180), (uint)value); } }
-		public int LengthExponent { get { return GetExponent((GTR)LMR.FX(1184)); } set { SetExponent((GTR)LMR.FX(1188), value); } }
+		public UnitSystem MeasurementSystem { get { return (UnitSystem)GetNibble((UnitKind)LMR.FX(1176)); } set { SetNibble((UnitKind)LMR.FX(1180), (uint)value); } }
+		public int LengthExponent { get { return GetExponent((UnitKind)LMR.FX(1184)); } set { SetExponent((UnitKind)LMR.FX(1188), value); } }
 
-		public YUR LengthUnit
+		public LengthUnit LengthUnit
 		{
 			get
 			{
@@ -93,59 +93,59 @@ namespace HidSharp.Reports
 				// fall to the default case.
 				switch ((int)MeasurementSystem - LMR.FX(1192))
 				{
-					case 0: return (YUR)LMR.FX(1196);
-					case 1: return (YUR)LMR.FX(1200);
-					case 2: return (YUR)LMR.FX(1204);
-					case 3: return (YUR)LMR.FX(1208);
-					default: return (YUR)LMR.FX(1212);
+					case 0: return (LengthUnit)LMR.FX(1196);
+					case 1: return (LengthUnit)LMR.FX(1200);
+					case 2: return (LengthUnit)LMR.FX(1204);
+					case 3: return (LengthUnit)LMR.FX(1208);
+					default: return (LengthUnit)LMR.FX(1212);
 				}
 			}
 		}
 
-		public int MassExponent { get { return GetExponent((GTR)LMR.FX(1216)); } set { SetExponent((GTR)LMR.FX(1220), value); } }
+		public int MassExponent { get { return GetExponent((UnitKind)LMR.FX(1216)); } set { SetExponent((UnitKind)LMR.FX(1220), value); } }
 
-		public YLR MassUnit
+		public MassUnit MassUnit
 		{
 			get
 			{
 				switch ((int)MeasurementSystem - LMR.FX(1224))
 				{
-					case 0: case 1: return (YLR)LMR.FX(1228);
-					case 2: case 3: return (YLR)LMR.FX(1232);
-					default: return (YLR)LMR.FX(1236);
+					case 0: case 1: return (MassUnit)LMR.FX(1228);
+					case 2: case 3: return (MassUnit)LMR.FX(1232);
+					default: return (MassUnit)LMR.FX(1236);
 				}
 			}
 		}
 
-		public int TimeExponent { get { return GetExponent((GTR)LMR.FX(1240)); } set { SetExponent((GTR)LMR.FX(1244), value); } }
-		public EYR TimeUnit { get { return MeasurementSystem == 0 ? (EYR)LMR.FX(1248) : (EYR)LMR.FX(1252); } }
-		public int TemperatureExponent { get { return GetExponent((GTR)LMR.FX(1256)); } set { SetExponent((GTR)LMR.FX(1260), value); } }
+		public int TimeExponent { get { return GetExponent((UnitKind)LMR.FX(1240)); } set { SetExponent((UnitKind)LMR.FX(1244), value); } }
+		public TimeUnit TimeUnit { get { return MeasurementSystem == 0 ? (TimeUnit)LMR.FX(1248) : (TimeUnit)LMR.FX(1252); } }
+		public int TemperatureExponent { get { return GetExponent((UnitKind)LMR.FX(1256)); } set { SetExponent((UnitKind)LMR.FX(1260), value); } }
 
-		public JVR TemperatureUnit
+		public TemperatureUnit TemperatureUnit
 		{
 			get
 			{
 				switch ((int)MeasurementSystem - LMR.FX(1264))
 				{
-					case 0: case 1: return (JVR)LMR.FX(1268);
-					case 2: case 3: return (JVR)LMR.FX(1272);
-					default: return (JVR)LMR.FX(1276);
+					case 0: case 1: return (TemperatureUnit)LMR.FX(1268);
+					case 2: case 3: return (TemperatureUnit)LMR.FX(1272);
+					default: return (TemperatureUnit)LMR.FX(1276);
 				}
 			}
 		}
 
-		public int CurrentExponent { get { return GetExponent((GTR)LMR.FX(1280)); } set { SetExponent((GTR)LMR.FX(1284), value); } }
+		public int CurrentExponent { get { return GetExponent((UnitKind)LMR.FX(1280)); } set { SetExponent((UnitKind)LMR.FX(1284), value); } }
 
-		public UUR CurrentUnit
+		public CurrentUnit CurrentUnit
 		{
 			get
 			{
-				return MeasurementSystem == 0 ? (UUR)LMR.FX(1288) : (UUR)LMR.FX(1292);
+				return MeasurementSystem == 0 ? (CurrentUnit)LMR.FX(1288) : (CurrentUnit)LMR.FX(1292);
 			}
 		}
 
-		public int LuminousIntensityExponent { get { return GetExponent((GTR)LMR.FX(1296)); } set { SetExponent((GTR)LMR.FX(1300), value); } }
-		public ELR LuminousIntensityUnit { get { return MeasurementSystem == 0 ? (ELR)LMR.FX(1304) : (ELR)LMR.FX(1308); } }
+		public int LuminousIntensityExponent { get { return GetExponent((UnitKind)LMR.FX(1296)); } set { SetExponent((UnitKind)LMR.FX(1300), value); } }
+		public LuminousIntensityUnit LuminousIntensityUnit { get { return MeasurementSystem == 0 ? (LuminousIntensityUnit)LMR.FX(1304) : (LuminousIntensityUnit)LMR.FX(1308); } }
 
 		/// <summary>
 		/// Equality and hashing both use this raw value, so two units are equal exactly when every
@@ -155,12 +155,12 @@ namespace HidSharp.Reports
 
 		public static bool operator ==(Unit value1, Unit value2)
 		{
-			return QMR.FX(ref value1, value2);
+			return value1.Equals(value2);
 		}
 
 		public static bool operator !=(Unit value1, Unit value2)
 		{
-			return QMR.FX(ref value1, value2) == (LMR.FX(1312) != 0);
+			return value1.Equals(value2) == (LMR.FX(1312) != 0);
 		}
 	}
 }

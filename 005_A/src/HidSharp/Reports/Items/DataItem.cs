@@ -191,7 +191,7 @@ namespace HidSharp.Reports.Items
 
         public bool HasPreferredState
         {
-            get { return DataItemFlags.PreferredState == (Flags & DataItemFlags.PreferredState); }
+            get { return DataItemFlags.None == (Flags & DataItemFlags.NoPreferred); }
         }
 
         public bool IsArray

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Security;
+using ReportScanCallback = HidSharp.Reports.Encodings.BitArrayEncoding;
+using ReportValueCallback = HidSharp.DataValueCallback;
 
 namespace HidSharp.Reports.Items
 { 
@@ -112,6 +114,12 @@ namespace HidSharp.Reports.Items
         {
             get { return _reportDescriptor; }
             internal set { _reportDescriptor = value; }
+        }
+
+        public DeviceItem DeviceItem
+        {
+            get;
+            internal set;
         }
 
         public System.Collections.Generic.IList<DataItem> DataItems
