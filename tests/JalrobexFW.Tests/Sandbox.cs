@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
@@ -15,7 +16,20 @@ namespace JalrobexFW.Tests;
 
 public class TestApp
 {
-    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    /// <summary>Not started: it only tracks the open windows, as the running app's lifetime does.</summary>
+    public static ClassicDesktopStyleApplicationLifetime Lifetime { get; } = new();
+
+    /// <summary>Every window shown, in order (the lifetime, not started, doesn't track them).</summary>
+    public static List<Window> Windows { get; } = new();
+
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, e) => Windows.Add((Window)s));
+        // App creates a MainWindow at set-up under this lifetime: keep its files out of the real HOME.
+        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("jfw-app-").FullName);
+        Environment.SetEnvironmentVariable("JALROBEX_FW_UPDATE_URL", "file:///nonexistent/none.xml");
+        return AppBuilder.Configure(() => new App { ApplicationLifetime = Lifetime }).UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    }
 }
 
 /// <summary>
@@ -41,11 +55,28 @@ public sealed class Sandbox : IDisposable
         Set("JALROBEX_FW_SIM_WHEELS", wheels.ToString());
         Set("JALROBEX_FW_SIM_UNHOMED", unhomed ? "1" : null);
         Set("JALROBEX_FW_UPDATE_URL", updateUrl ?? new Uri(Path.Combine(Home, "none.xml")).AbsoluteUri);
-        typeof(Logging).TypeInitializer.Invoke(null, null);
+        const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+        var logFolder = (string)typeof(Logging).GetProperty("GetLoggingPath", Static).GetValue(null);
+        var log = new ASCOM.Tools.TraceLogger("FW-Log.txt", logFolder, "FilterWheel", true);
+        log.SetMinimumLoggingLevel(ASCOM.Common.Interfaces.LogLevel.Information);
+        typeof(Logging).GetProperty("Log", Static).SetValue(null, log);
         DeviceManager.Settings = new DeviceSettings();
         DeviceManager.updateChecker = new UpdateChecker(typeof(App).Assembly.GetName().Version, "HSFWControl");
-        typeof(MainWindow).GetField("DeviceCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 1);
+        typeof(MainWindow).GetField("DeviceCount", Static).SetValue(null, 1);
         MessageBox.Shown += OnBox;
+        Application.Current.RequestedThemeVariant = Avalonia.Styling.ThemeVariant.Dark;
+    }
+
+    public ClassicDesktopStyleApplicationLifetime Lifetime => TestApp.Lifetime;
+
+    public T Find<T>() where T : Window => TestApp.Windows.OfType<T>().LastOrDefault(w => w.IsVisible);
+
+    public MainWindow Open()
+    {
+        var w = new MainWindow();
+        Lifetime.MainWindow = w;
+        w.Show();
+        return w;
     }
 
     private void OnBox(string title, string text) => Boxes.Add((title, text));
@@ -70,6 +101,8 @@ public sealed class Sandbox : IDisposable
     public void Dispose()
     {
         MessageBox.Shown -= OnBox;
+        foreach (var w in TestApp.Windows) w.Close();
+        TestApp.Windows.Clear();
         foreach (var kv in saved) Environment.SetEnvironmentVariable(kv.Key, kv.Value);
         try { Directory.Delete(Home, true); } catch { }
     }
@@ -87,16 +120,9 @@ public sealed class Sandbox : IDisposable
         while (!until())
         {
             if (sw.ElapsedMilliseconds > ms) return false;
-            Dispatcher.UIThread.RunJobs();
-            Thread.Sleep(10);
+            using var slice = new CancellationTokenSource(20);
+            Dispatcher.UIThread.MainLoop(slice.Token);
         }
         return true;
-    }
-
-    public static MainWindow Open()
-    {
-        var w = new MainWindow();
-        w.Show();
-        return w;
     }
 }
