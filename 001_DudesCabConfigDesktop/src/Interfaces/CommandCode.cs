@@ -1,0 +1,6 @@
+namespace DudesCabConfig.Interfaces;
+
+/// <summary>Command code of the board protocol; codes are given as integers.</summary>
+public enum CommandCode
+{
+}

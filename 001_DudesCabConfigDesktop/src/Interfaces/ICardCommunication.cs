@@ -1,0 +1,6 @@
+namespace DudesCabConfig.Interfaces;
+
+/// <summary>Link to a DudesCab board (HID, or serial for debugging).</summary>
+public interface ICardCommunication
+{
+}

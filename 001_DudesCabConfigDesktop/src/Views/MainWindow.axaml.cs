@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace DudesCabConfig;
+
+public partial class MainWindow : Window
+{
+    public MainWindow()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace DudesCabConfig;
+
+public partial class SplashScreen : Window
+{
+    public SplashScreen()
+    {
+        InitializeComponent();
+    }
+}
