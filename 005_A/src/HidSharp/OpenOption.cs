@@ -14,6 +14,7 @@ namespace HidSharp
         NonExclusive = 1 << 2,
     }
 
+#if OPENOPTION_REPEAT // OpenPriority.cs holds the OpenPriority that is built.
     public enum OpenPriority
     {
         Idle     = -2,
@@ -23,6 +24,7 @@ namespace HidSharp
         VeryHigh = 2,
         Highest  = 3,
     }
+#endif
 
     [Flags]
     public enum StreamFlags
