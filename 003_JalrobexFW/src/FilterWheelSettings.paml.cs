@@ -175,12 +175,12 @@ namespace Jalrobex.FW
 
 
 
-                var FilterNames = FilterWheel.Names;
+                // The stored names of the chosen wheel ID, which may differ from the wheel in place.
+                var FilterNames = FilterWheel.GetFilterNames(WheelID).ToArray();
 
                 foreach (KeyValuePair<int, string> kvp in Names)
                 {
-                    // Throws if the device reports fewer names than boxes; any single difference
-                    // saves the whole set once and stops checking.
+                    // Any single difference saves the whole set once and stops checking.
                     if (FilterNames[kvp.Key] != Names[kvp.Key])
                     {
 

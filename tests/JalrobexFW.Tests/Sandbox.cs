@@ -25,10 +25,13 @@ public class TestApp
     public static AppBuilder BuildAvaloniaApp()
     {
         Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, e) => Windows.Add((Window)s));
-        // App creates a MainWindow at set-up under this lifetime: keep its files out of the real HOME.
+        // Keep the files of anything that runs before the first Sandbox out of the real HOME.
         Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("jfw-app-").FullName);
         Environment.SetEnvironmentVariable("JALROBEX_FW_UPDATE_URL", "file:///nonexistent/none.xml");
-        return AppBuilder.Configure(() => new App { ApplicationLifetime = Lifetime }).UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        // The headless set-up leaves no lifetime, and the setter refuses one later; the app's
+        // Settings dialog and message boxes look for the classic desktop lifetime.
+        return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions())
+            .AfterSetup(b => typeof(Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(b.Instance, Lifetime));
     }
 }
 
