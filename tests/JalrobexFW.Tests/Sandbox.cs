@@ -49,15 +49,18 @@ public sealed class Sandbox : IDisposable
     public string SettingsFile => Path.Combine(Home, ".config", "Jalrobex", "Settings", "FilterWheel", "v1", "FWControl.xml");
     public string LogFile => Path.Combine(Home, "Documents", "Jalrobex", "Logs", "FilterWheel", "FW-Log.txt");
 
-    public Sandbox(int wheels = 1, string updateUrl = null, bool unhomed = false)
+    /// <param name="updateXml">The version document the update check reads from this machine.</param>
+    public Sandbox(int wheels = 1, string updateXml = null, bool unhomed = false)
     {
+        var updateFile = Path.Combine(Home, "CurrentAppVersion.xml");
+        if (updateXml != null) File.WriteAllText(updateFile, updateXml);
         Directory.CreateDirectory(Path.Combine(Home, ".config"));
         Directory.CreateDirectory(Path.Combine(Home, "Documents"));
         Set("HOME", Home);
         Set("XDG_CONFIG_HOME", null);
         Set("JALROBEX_FW_SIM_WHEELS", wheels.ToString());
         Set("JALROBEX_FW_SIM_UNHOMED", unhomed ? "1" : null);
-        Set("JALROBEX_FW_UPDATE_URL", updateUrl ?? new Uri(Path.Combine(Home, "none.xml")).AbsoluteUri);
+        Set("JALROBEX_FW_UPDATE_URL", new Uri(updateFile).AbsoluteUri);
         const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
         var logFolder = (string)typeof(Logging).GetProperty("GetLoggingPath", Static).GetValue(null);
         var log = new ASCOM.Tools.TraceLogger("FW-Log.txt", logFolder, "FilterWheel", true);
