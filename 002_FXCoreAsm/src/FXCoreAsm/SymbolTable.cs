@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.IO;
+using theShuntingYard;
 
 namespace FXCoreAsm
 {
@@ -894,7 +895,9 @@ namespace FXCoreAsm
             // force it to an integer
             if (thetable.ElementAt(i).forced == symforcetype.INT)
             {
+              thesymbol = thetable.ElementAt(i);
               thesymbol.rvalue = (int)thetable.ElementAt(i).rvalue;
+              thetable[i] = thesymbol;
             }
           }
           else // return the proper format

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Globalization;
+using theShuntingYard;
 
 namespace FXCoreAsm
 {
@@ -507,9 +508,7 @@ namespace FXCoreAsm
                                     larel = true;
                                 }
                             }
-                            // A .L suffix was already stripped above, so this only matches a name
-                            // that originally ended in .L.L.
-                            if (targ.ToUpper().EndsWith(".L"))
+                            if (targ.ToUpper().EndsWith(".I"))
                             {
                                 targ = targ.Substring(0, targ.Length - 2);
                                 iarel = true;
