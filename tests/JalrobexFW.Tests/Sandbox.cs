@@ -25,8 +25,11 @@ public class TestApp
     public static AppBuilder BuildAvaloniaApp()
     {
         Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, e) => Windows.Add((Window)s));
-        // Keep the files of anything that runs before the first Sandbox out of the real HOME.
-        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("jfw-app-").FullName);
+        // The session builds an App, and so a MainWindow, before each test: keep the files of
+        // everything outside a Sandbox out of the real HOME.
+        var home = Directory.CreateTempSubdirectory("jfw-app-").FullName;
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(home, true);
+        Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("JALROBEX_FW_UPDATE_URL", "file:///nonexistent/none.xml");
         // The headless set-up leaves no lifetime, and the setter refuses one later; the app's
         // Settings dialog and message boxes look for the classic desktop lifetime.
@@ -54,23 +57,14 @@ public sealed class Sandbox : IDisposable
     {
         var updateFile = Path.Combine(Home, "CurrentAppVersion.xml");
         if (updateXml != null) File.WriteAllText(updateFile, updateXml);
-        Directory.CreateDirectory(Path.Combine(Home, ".config"));
-        Directory.CreateDirectory(Path.Combine(Home, "Documents"));
         Set("HOME", Home);
         Set("XDG_CONFIG_HOME", null);
         Set("JALROBEX_FW_SIM_WHEELS", wheels.ToString());
         Set("JALROBEX_FW_SIM_UNHOMED", unhomed ? "1" : null);
         Set("JALROBEX_FW_UPDATE_URL", new Uri(updateFile).AbsoluteUri);
-        const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
-        var logFolder = (string)typeof(Logging).GetProperty("GetLoggingPath", Static).GetValue(null);
-        var log = new ASCOM.Tools.TraceLogger("FW-Log.txt", logFolder, "FilterWheel", true);
-        log.SetMinimumLoggingLevel(ASCOM.Common.Interfaces.LogLevel.Information);
-        typeof(Logging).GetProperty("Log", Static).SetValue(null, log);
-        DeviceManager.Settings = new DeviceSettings();
+        UseHome();
         DeviceManager.updateChecker = new UpdateChecker(typeof(App).Assembly.GetName().Version, "HSFWControl");
-        typeof(MainWindow).GetField("DeviceCount", Static).SetValue(null, 1);
         MessageBox.Shown += OnBox;
-        Application.Current.RequestedThemeVariant = Avalonia.Styling.ThemeVariant.Dark;
     }
 
     public ClassicDesktopStyleApplicationLifetime Lifetime => TestApp.Lifetime;
@@ -83,6 +77,21 @@ public sealed class Sandbox : IDisposable
         Lifetime.MainWindow = w;
         w.Show();
         return w;
+    }
+
+    /// <summary>Points the app's static log and settings at the current HOME; one wheel again.</summary>
+    private static void UseHome()
+    {
+        const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+        var home = Environment.GetEnvironmentVariable("HOME");
+        Directory.CreateDirectory(Path.Combine(home, ".config"));
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+        var logFolder = (string)typeof(Logging).GetProperty("GetLoggingPath", Static).GetValue(null);
+        var log = new ASCOM.Tools.TraceLogger("FW-Log.txt", logFolder, "FilterWheel", true);
+        log.SetMinimumLoggingLevel(ASCOM.Common.Interfaces.LogLevel.Information);
+        typeof(Logging).GetProperty("Log", Static).SetValue(null, log);
+        DeviceManager.Settings = new DeviceSettings();
+        typeof(MainWindow).GetField("DeviceCount", Static).SetValue(null, 1);
     }
 
     private void OnBox(string title, string text) => Boxes.Add((title, text));
@@ -110,6 +119,7 @@ public sealed class Sandbox : IDisposable
         foreach (var w in TestApp.Windows) w.Close();
         TestApp.Windows.Clear();
         foreach (var kv in saved) Environment.SetEnvironmentVariable(kv.Key, kv.Value);
+        UseHome();
         try { Directory.Delete(Home, true); } catch { }
     }
 
