@@ -3,9 +3,8 @@ using Xunit;
 
 namespace FXCoreCmdAsm.Tests;
 
-// Runs the built programs as their command lines do (`dotnet FXCoreCmdAsm.dll ...`) on a small
-// program written into a fresh folder.
-public class FileJobTests : IDisposable
+// The file jobs, on a small program written into a fresh folder.
+public class FileJobTests : ProgramRun
 {
     public const string Prog = """
         ; test program
@@ -26,33 +25,6 @@ public class FileJobTests : IDisposable
             shli r1, 3
         done: nop
         """;
-
-    protected readonly string dir = Directory.CreateTempSubdirectory("fxasm").FullName;
-
-    public virtual void Dispose() => Directory.Delete(dir, true);
-
-    protected (int code, string output) Run(string program, string input, IDictionary<string, string> env, params string[] args)
-    {
-        var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardInput = true };
-        psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, program));
-        foreach (string a in args) psi.ArgumentList.Add(a);
-        psi.Environment.Remove("FXCORE_STANDIN");
-        foreach (var kv in env ?? new Dictionary<string, string>()) psi.Environment[kv.Key] = kv.Value;
-        using var p = Process.Start(psi);
-        p.StandardInput.Write(input ?? "");
-        p.StandardInput.Close();
-        string output = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        return (p.ExitCode, output);
-    }
-
-    protected (int code, string output, string lst) Asm(string source, params string[] options)
-    {
-        File.WriteAllText(Path.Combine(dir, "prog.fxc"), source);
-        var (code, output) = Run("FXCoreCmdAsm.dll", null, null, [.. options, "prog.fxc"]);
-        string lst = Path.Combine(dir, "prog.lst");
-        return (code, output, File.Exists(lst) ? File.ReadAllText(lst) : "");
-    }
 
     [Fact]
     public void AssemblesToListing()

@@ -2374,7 +2374,7 @@ namespace FXCoreCmdAsm
             ser_num = (readbytes[11] << 24) | (readbytes[10] << 16) | (readbytes[9] << 8) | (readbytes[8]);
 
             Console.Write("Returned data:" + Environment.NewLine + "0x");
-            for (i = 11; i > 0; i--)
+            for (i = 11; i >= 0; i--)
             {
                 Console.Write(readbytes[i].ToString("X2"));
             }

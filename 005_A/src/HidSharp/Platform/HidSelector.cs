@@ -15,6 +15,7 @@ namespace HidSharp.Platform
         {
             HidManager[] managers = new HidManager[]
             {
+                new FT260StandInManager(), // stubs/FT260: only when FXCORE_STANDIN is set
                 new WinHidManager(),
                 new LinuxHidManager(),
                 new MacHidManager(),
