@@ -43,7 +43,8 @@ internal class AppDesktop : App
     public string DataPath => dataPath;
     private string GetDudeSitePrefix()
     {
-        return (BetaTestEnabled) ? dudeBetaSiteUrlPrefix : dudeSiteUrlPrefix;
+        // DUDESCAB_SITE_URL points the update server elsewhere, such as a server on this machine
+        return Environment.GetEnvironmentVariable("DUDESCAB_SITE_URL") ?? ((BetaTestEnabled) ? dudeBetaSiteUrlPrefix : dudeSiteUrlPrefix);
     }
 
     private DudesCabUpdatedVersion _updatedVersions = new();
@@ -72,16 +73,16 @@ internal class AppDesktop : App
             Directory.CreateDirectory(Path.Combine(dataPath, "distant"));
         }
         Directory.CreateDirectory(Path.Combine(dataPath, "local"));
-        Directory.CreateDirectory(Path.Combine(dataPath, "local\\firmwares"));
-        Directory.CreateDirectory(Path.Combine(dataPath, "local\\directoutput"));
-        Directory.CreateDirectory(Path.Combine(dataPath, "local\\languages"));
+        Directory.CreateDirectory(Path.Combine(dataPath, "local/firmwares"));
+        Directory.CreateDirectory(Path.Combine(dataPath, "local/directoutput"));
+        Directory.CreateDirectory(Path.Combine(dataPath, "local/languages"));
 
         Resources.Add("App.DataPath", dataPath);
 
         Resources.Add("App.LocalDataPath", Path.Combine(dataPath, "local"));
-        Resources.Add("App.FirmwaresPath", Path.Combine(dataPath, "local\\firmwares"));
-        Resources.Add("App.DirectoutputPath", Path.Combine(dataPath, "local\\directoutput"));
-        Resources.Add("App.LanguagesPath", Path.Combine(dataPath, "local\\languages"));
+        Resources.Add("App.FirmwaresPath", Path.Combine(dataPath, "local/firmwares"));
+        Resources.Add("App.DirectoutputPath", Path.Combine(dataPath, "local/directoutput"));
+        Resources.Add("App.LanguagesPath", Path.Combine(dataPath, "local/languages"));
 
         string? RootPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule?.FileName);
         Resources.Add("App.InstallPath", RootPath);
@@ -163,13 +164,13 @@ internal class AppDesktop : App
 
         // firmwares
         _localVersions.Firmwares.Clear();
-        string fwFolderPath = Path.Combine(DataPath, "local\\firmwares");
+        string fwFolderPath = Path.Combine(DataPath, "local/firmwares");
         foreach (var subFolderPath in Directory.EnumerateDirectories(fwFolderPath))
         {
             if (File.Exists(Path.Combine(fwFolderPath, subFolderPath, "dude_firmware.uf2")))
             {
                 var fwVersion = Path.GetRelativePath(fwFolderPath, subFolderPath);
-                _localVersions.Firmwares.Add(new DudesCabVersions.VersionDescriptor { Version = fwVersion, File = $"{fwVersion}\\dude_firmware.uf2" });
+                _localVersions.Firmwares.Add(new DudesCabVersions.VersionDescriptor { Version = fwVersion, File = $"{fwVersion}/dude_firmware.uf2" });
             }
         }
         _localVersions.Firmwares.Sort((F1, F2) => F1.IsHigher(F2) ? 1 : -1);
@@ -206,7 +207,7 @@ internal class AppDesktop : App
         string jsonString = JsonSerializer.Serialize(_localVersions, options);
         if (jsonString != null)
         {
-            File.WriteAllText(Path.Combine(DataPath, "local\\dude_versions.json"), jsonString);
+            File.WriteAllText(Path.Combine(DataPath, "local/dude_versions.json"), jsonString);
         }
         #endregion
     }
@@ -342,9 +343,9 @@ internal class AppDesktop : App
                     string updatePath = GetDudeSitePrefix() + "/" + firmware.File;
 
                     // Create and the directory if it does not exist
-                    Directory.CreateDirectory(Path.Combine(DataPath, "local\\firmwares\\" + firmware.Version));
+                    Directory.CreateDirectory(Path.Combine(DataPath, "local/firmwares/" + firmware.Version));
 
-                    string filePath = Path.Combine(DataPath, "local\\firmwares\\" + firmware.Version + "\\dude_firmware.uf2");
+                    string filePath = Path.Combine(DataPath, "local/firmwares/" + firmware.Version + "/dude_firmware.uf2");
 
                     // This will be used as part of the IProgress<T>
                     var progress = new Progress<float>();
@@ -375,7 +376,7 @@ internal class AppDesktop : App
                 if (!_distantVersions.Firmwares.Any(F => F.Version == firmware.Version))
                 {
                     splashScreenVM.Message = string.Format(ResourcesUtils.TryGetResource("Lang.SplashRemoveFirmwareVersion")!, firmware.Version);
-                    Directory.Delete(Path.Combine(DataPath, "local\\firmwares\\" + firmware.Version), true);
+                    Directory.Delete(Path.Combine(DataPath, "local/firmwares/" + firmware.Version), true);
                     _updatedVersions.RemovedFirmwares.Add(firmware);
                     await Task.Delay(500);
                 }
@@ -403,7 +404,7 @@ internal class AppDesktop : App
                     {
                         throw new InvalidDataException("Invalid installer filename");
                     }
-                    string filePath = Path.Combine(ResourcesUtils.GetDataPath(), "distant\\" + filename);
+                    string filePath = Path.Combine(ResourcesUtils.GetDataPath(), "distant/" + filename);
 
                     // This will be used as part of the IProgress<T>
                     var progress = new Progress<float>();
@@ -504,7 +505,7 @@ internal class AppDesktop : App
             if (_localVersions == null || !_distantVersions.Languages.Version.Equals(_localVersions.Languages.Version) || _settings.ForceUpdate)
             {
                 string updatePath = GetDudeSitePrefix() + "/" + _distantVersions.Languages.File;
-                string filePath = Path.Combine(DataPath, "distant\\languages.zip");
+                string filePath = Path.Combine(DataPath, "distant/languages.zip");
 
                 // This will be used as part of the IProgress<T>
                 var progress = new Progress<float>();
@@ -562,7 +563,7 @@ internal class AppDesktop : App
             if (_localVersions == null || _distantVersions.DirectOutput.IsHigher(_localVersions.DirectOutput) || _settings.ForceUpdate)
             {
                 string updatePath = GetDudeSitePrefix() + "/" + _distantVersions.DirectOutput.File;
-                string filePath = Path.Combine(DataPath, "distant\\directoutput.zip");
+                string filePath = Path.Combine(DataPath, "distant/directoutput.zip");
 
                 // This will be used as part of the IProgress<T>
                 var progress = new Progress<float>();

@@ -4,9 +4,11 @@ using Avalonia.Automation.Peers;
 using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using DudesCabConfig.Desktop;
 using DudesCabConfig.ViewModels;
+using DialogHostAvalonia;
 using MsBox.Avalonia.Controls;
 using Xunit;
 
@@ -38,11 +40,11 @@ internal static class StartDriver
         }
     }
 
-    public static async Task<StartRecord> RunToMainWindow(Func<string, string> answer)
+    public static StartRecord RunToMainWindow(Func<string, string> answer)
     {
         var lifetime = (IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!;
         var record = new StartRecord();
-        var answered = new HashSet<MsBoxStandardView>();
+        var answered = new HashSet<object>();
         SplashScreen? splash = null;
         var deadline = DateTime.UtcNow.AddSeconds(90);
         while (lifetime.MainWindow is not MainWindow)
@@ -54,20 +56,27 @@ internal static class StartDriver
                 var vm = (SplashScreenViewModel)splash.DataContext!;
                 vm.PropertyChanged += (_, _) => record.Messages.Add(vm.Message);
             }
-            var box = splash?.GetVisualDescendants().OfType<MsBoxStandardView>().FirstOrDefault(B => B.IsEffectivelyVisible);
-            if (box != null && answered.Add(box))
+            // a box stays in the tree for a moment once answered: one answer per dialog
+            var host = splash?.GetVisualDescendants().OfType<DialogHost>().FirstOrDefault(H => H.IsOpen && H.CurrentSession != null);
+            var box = host?.GetVisualDescendants().OfType<MsBoxStandardView>().FirstOrDefault(B => B.IsEffectivelyVisible);
+            if (box != null && answered.Add(host!.CurrentSession!))
             {
                 string text = string.Join("\n", box.GetVisualDescendants().OfType<TextBox>().Select(T => T.Text).Where(T => !string.IsNullOrEmpty(T)));
                 record.Boxes.Add(text);
                 string choice = answer(text);
                 Click(box.GetVisualDescendants().OfType<Button>().First(B => B.IsEffectivelyVisible && B.Content as string == choice));
             }
-            foreach (var warning in lifetime.Windows.OfType<JesusWarnWindow>().Where(W => W.IsVisible).ToList())
+            foreach (var warning in lifetime.Windows.OfType<JesusWarnWindow>().Where(W => W.IsVisible))
             {
-                record.Warned = true;
-                Click(warning.GetVisualDescendants().OfType<Button>().Single());
+                if (warning.GetVisualDescendants().OfType<Button>().FirstOrDefault() is { } close && answered.Add(warning))
+                {
+                    record.Warned = true;
+                    Click(close);
+                    break;
+                }
             }
-            await Task.Delay(50);
+            Thread.Sleep(20);
+            Dispatcher.UIThread.RunJobs();
         }
         Assert.False(splash?.IsVisible, "the splash stays open");
         record.MainWindow = (MainWindow)lifetime.MainWindow;
