@@ -1,4 +1,7 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
@@ -25,5 +28,26 @@ public class TestApp
         typeof(AppBuilder).GetField("_lifetime", BindingFlags.Instance | BindingFlags.NonPublic)!
             .SetValue(builder, new ClassicDesktopStyleApplicationLifetime { ShutdownMode = ShutdownMode.OnExplicitShutdown });
         return builder;
+    }
+}
+
+/// <summary>
+/// No test reaches the real update server: unless a test serves one, the setting names a closed
+/// loopback port.
+/// </summary>
+internal static class NoUpdateServer
+{
+    public static readonly string Url = ClosedPortUrl();
+
+    [ModuleInitializer]
+    internal static void Init() => Environment.SetEnvironmentVariable("DUDESCAB_SITE_URL", Url);
+
+    private static string ClosedPortUrl()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return $"http://127.0.0.1:{port}/DudesCab";
     }
 }

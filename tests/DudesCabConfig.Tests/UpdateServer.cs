@@ -82,7 +82,7 @@ internal sealed class UpdateServer : IDisposable
         }
         finally
         {
-            Environment.SetEnvironmentVariable("DUDESCAB_SITE_URL", null);
+            Environment.SetEnvironmentVariable("DUDESCAB_SITE_URL", NoUpdateServer.Url);
         }
     }
 
