@@ -39,7 +39,7 @@ namespace Jalrobex.FW
         /// without advancing, so it is re-entered about every 5 ms until ReleasedPause is set. On
         /// the next entry it takes the release branch and advances.
         /// </summary>
-        async private void PerformStep()
+        private void PerformStep()
         {
             if (CurrentStep < Sequences.Count)
             {

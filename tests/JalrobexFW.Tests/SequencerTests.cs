@@ -109,4 +109,16 @@ public class SequencerTests
         Assert.Equal(3, log.Split("Sequence step 0 - Command Goto - Argument 2").Length - 1);
         Assert.Equal(3, log.Split("Sequence step 2 - Command Repeat").Length - 1);
     }
+
+    [AvaloniaFact]
+    public void A_failing_step_ends_the_run_with_the_error_logged()
+    {
+        using var sb = new Sandbox(unhomed: true);
+        var (_, ui) = OpenSequencer(sb);
+        SetStep(ui, 0, Commands.Goto, 3);
+        Click(ui.StartButton);
+        Assert.True(Pump(() => File.ReadAllText(sb.LogFile).Contains("Wheel not homed")));
+        Pump(() => false, 200);
+        Assert.True(ui.StartButton.IsEnabled && ui.AddButton.IsEnabled && ui.IsVisible);
+    }
 }
