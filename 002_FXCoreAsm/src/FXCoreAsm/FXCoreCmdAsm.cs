@@ -99,7 +99,7 @@ namespace FXCoreAsm
         public static int conimm10d(int theint)
         {
             if (theint >= 512) { return 511; }
-            if (theint <= (0x100000000 - 512)) { return 512; }
+            if (theint <= unchecked((int)(0x100000000 - 512))) { return 512; }
             return theint >> 22;
         }
         public static int conimm6(decimal thedec)
