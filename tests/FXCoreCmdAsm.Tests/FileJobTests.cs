@@ -34,7 +34,7 @@ public class FileJobTests : ProgramRun
         Assert.Equal(0, code);
         Assert.Contains("Line 0002: THREE - Resolved value: 3", lst);
         Assert.Contains("Memory  - BUF: Start at 0 End at 10", lst);
-        Assert.Contains("R1(): 0x3FFFFFFF", lst);
+        Assert.Contains("R1(): 0x40000000", lst);
         Assert.Contains("R2(ACC): 0x00000000", lst);
         Assert.Contains("DONE : 0007", lst);
         Assert.Contains("0010 : 0000 : 15000003 : START: LDI    R0(0x00) THREE(0x0003)", lst);

@@ -227,6 +227,8 @@ namespace FXCoreAsm
                 thesymbol.subtype = symsubtype.INT;
               }
 
+              try
+              {
               // hex value
               if (thesymbol.value.StartsWith("0X", StringComparison.InvariantCultureIgnoreCase))
               {
@@ -242,6 +244,14 @@ namespace FXCoreAsm
                 thesymbol.resolved = true;
                 thesymbol.rvalue = (int)Convert.ToInt32(thesymbol.value.Substring(2).Replace("_", ""), 2);
                 thesymbol.subtype = symsubtype.BIN;
+              }
+              }
+              catch (Exception)
+              {
+                common.code_error(writer, "invalid numeric value " + thesymbol.value, linecount, line);
+                writer.Close();
+                reader.Close();
+                return (false);
               }
 
               // check for duplicate symbol except for creg, mreg and sreg as we can make
@@ -362,18 +372,18 @@ namespace FXCoreAsm
                 }
               }
 
-              // nothing resolved yet in this pass, check the reserved words
-              if (more == false)
+              // not resolved by a symbol, check the reserved words
+              if (thetable.ElementAt(x).resolved == false)
               {
                 String ccheck;
-                // check name version
-                if ((thetable.ElementAt(x).name.ToUpper().EndsWith(".L") || (thetable.ElementAt(x).name.ToUpper().EndsWith(".U"))))
+                // check value version
+                if ((thetable.ElementAt(x).value.ToUpper().EndsWith(".L") || (thetable.ElementAt(x).value.ToUpper().EndsWith(".U"))))
                 {
-                  ccheck = thetable.ElementAt(x).name.Substring(0, thetable.ElementAt(x).name.Length - 2);
+                  ccheck = thetable.ElementAt(x).value.Substring(0, thetable.ElementAt(x).value.Length - 2);
                 }
                 else
                 {
-                  ccheck = thetable.ElementAt(x).name;
+                  ccheck = thetable.ElementAt(x).value;
                 }
                 if (reservedwords.isreserved(ccheck.ToUpper()))
                 {
@@ -669,10 +679,10 @@ namespace FXCoreAsm
                           reader.Close();
                           return (false);
                         }
-                        // Scales a fraction to S.31 with a factor of 0x7fffffff, and the int cast
-                        // truncates toward zero. For example 0.5 becomes 1073741823 and -1.0
-                        // becomes -2147483647.
-                        resolvedvalue = (int)(thetable.ElementAt(i).rvalue * 0x7fffffff);
+                        // Scales a fraction to S.31 with a factor of 0x80000000, and the int cast
+                        // truncates toward zero. For example 0.5 becomes 1073741824 and -1.0
+                        // becomes -2147483648.
+                        resolvedvalue = (int)(thetable.ElementAt(i).rvalue * 0x80000000);
                       }
                       break;
 
@@ -702,14 +712,14 @@ namespace FXCoreAsm
                 }
 
                 // 32-bit registers skip this test because any int fits. For a size of n bits the
-                // accepted range is -2^n to 2^n - 1, so for 8 bits that is -256 to 255.
+                // accepted range is -2^(n-1) to 2^n - 1, so for 8 bits that is -128 to 255.
                 if (checkreg.regsize(thetable.ElementAt(i).regnum, rtype) != 32)
                 {
                   // check the limits of the register and set the resolved value
                   if (resolvedvalue >=
                     Math.Pow(2, (checkreg.regsize(thetable.ElementAt(i).regnum, rtype)))
                     || resolvedvalue <
-                    -Math.Pow(2, (checkreg.regsize(thetable.ElementAt(i).regnum, rtype))))
+                    -Math.Pow(2, (checkreg.regsize(thetable.ElementAt(i).regnum, rtype) - 1)))
                   {
                     writer.WriteLine("ERROR: Line " + thetable.ElementAt(i).linenum.ToString("D4") +
                                      ": " + thetable.ElementAt(i).name +

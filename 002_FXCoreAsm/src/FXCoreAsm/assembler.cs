@@ -240,6 +240,8 @@ namespace FXCoreAsm
                                             mycode.paramvals[count] = result;
                                         }
 
+                                        try
+                                        {
                                         // The limit of 10 characters allows "0X" plus at most 8
                                         // hex digits, which is the most that fits in 32 bits.
                                         if ((myopcodes[slot].StartsWith("0X", StringComparison.InvariantCultureIgnoreCase)) && (myopcodes[slot].Length <= 10))
@@ -256,6 +258,12 @@ namespace FXCoreAsm
                                             // Underscores act as digit separators in binary
                                             // literals, for example 0b1010_0101.
                                             mycode.paramvals[count] = Convert.ToInt32(myopcodes[slot].Substring(2).Replace("_",""), 2);
+                                        }
+                                        }
+                                        catch (Exception)
+                                        {
+                                            common.code_error(out1, "invalid numeric value ", linecount, myopcodes[slot]);
+                                            passed = false;
                                         }
 
 
