@@ -59,7 +59,7 @@ internal class UpdateChecker
             if (CurrentVersion.CompareTo(this.LatestVersion) < 0)
             {
                 this.NewVersionAvailable = true;
-                Logging.Log.LogInformation("A newer version " + this.LatestVersion.ToString(3) + " of this software is available.");
+                Logging.Log.LogInformation("A newer version " + this.LatestVersion.ToString(this.LatestVersion.Build < 0 ? 2 : 3) + " of this software is available.");
                 NewVersionDetected?.Invoke(this, new EventArgs());
             }
             else
@@ -88,6 +88,7 @@ internal class UpdateChecker
             // Malformed version text throws here, before Url or SearchComplete are changed.
             this.LatestVersion = new Version(versionElement.Value);
             this.Url = linkElement.Value;
+            this.NewVersionAvailable = CurrentVersion.CompareTo(this.LatestVersion) < 0;
             this.SearchComplete = true;
             return true;
         }
