@@ -297,10 +297,9 @@ namespace theLineParse {
                                 lastType != TokenType.Mnemonic &&
                                 lastType != TokenType.Directive) {
                                 if(token[0].ToString() == ".") {
-                                    // This reads token[1] without checking the length. A token
-                                    // starting with a period and then a digit is numeric and
-                                    // becomes a Param; otherwise it is a Directive.
-                                    if(char.IsDigit(token[1])) {
+                                    // A token starting with a period and then a digit is numeric and becomes a
+                                    // Param; otherwise it is a Directive.
+                                    if(token.Length > 1 && char.IsDigit(token[1])) {
                                         yield return new Token(TokenType.Param,
                                             token.ToString());
                                         if(bloud) {
@@ -369,7 +368,8 @@ namespace theLineParse {
                         
                         if(token.Length > 1) {
                             if(token[0].ToString() == ";" ||
-                                token.ToString().Substring(0,2) == "//") {
+                                token.ToString().Substring(0,2) == "//" ||
+                                lastType == TokenType.LineComment) {
                                 yield return new Token(TokenType.LineComment, token.ToString());
                                 if(bloud) {
                                     Console.WriteLine("Returning comment " + token.ToString());
