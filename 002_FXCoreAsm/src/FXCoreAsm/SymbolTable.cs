@@ -212,7 +212,7 @@ namespace FXCoreAsm
               thesymbol.forced = symforcetype.NONE;
 
               // if its an integer, we are done
-              if (decimal.TryParse(thesymbol.value, out m))
+              if (decimal.TryParse(thesymbol.value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out m))
               {
                 thesymbol.resolved = true;
                 thesymbol.rvalue = m;

@@ -211,7 +211,7 @@ namespace FXCoreAsm
                                         }
 
                                         //convert any decimal to long
-                                        if (decimal.TryParse(myopcodes[slot], out parse))
+                                        if (decimal.TryParse(myopcodes[slot], NumberStyles.Number, CultureInfo.InvariantCulture, out parse))
                                         {
                                             // Only values containing a decimal point are taken as
                                             // fractions here. Plain integers are handled by

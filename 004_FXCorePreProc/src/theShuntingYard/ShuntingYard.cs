@@ -200,16 +200,15 @@ namespace theShuntingYard {
 						break;
 					case TokenType.Operator:
 						// A pending unary minus on top is output first; stacked operators below it
-						// are not compared here.
+						// are then compared as usual.
 						if (stack.Any() && stack.Peek().Type.Equals(TokenType.UnaryMin)) {
 							yield return stack.Pop();
-						} else {
-							// The loop stops at any non-operator, so an open paren shields the
-							// operators beneath it.
-							while (stack.Any() && stack.Peek().Type.Equals(TokenType.Operator) && CompareOperators(tok.Value, stack.Peek().Value)) {
-								if (bloud) { Console.WriteLine("P Popping " + stack.Peek().Value + Environment.NewLine); }
-								yield return stack.Pop();
-							}
+						}
+						// The loop stops at any non-operator, so an open paren shields the
+						// operators beneath it.
+						while (stack.Any() && stack.Peek().Type.Equals(TokenType.Operator) && CompareOperators(tok.Value, stack.Peek().Value)) {
+							if (bloud) { Console.WriteLine("P Popping " + stack.Peek().Value + Environment.NewLine); }
+							yield return stack.Pop();
 						}
 						if (bloud) { Console.WriteLine("P Pushing " + tok.Value + Environment.NewLine); }
 						stack.Push(tok);
@@ -267,9 +266,9 @@ namespace theShuntingYard {
 			foreach(var tok in thelist) {
 				if (tok.Type.Equals(TokenType.Number)) {
 					if (bloud) { Console.WriteLine("S Decimal parsing " + tok.Value); }
-					// decimal.Parse follows the current culture's number format and throws on text
+					// decimal.Parse follows the invariant number format and throws on text
 					// it cannot read.
-					stack.Push(decimal.Parse(tok.Value));
+					stack.Push(decimal.Parse(tok.Value, System.Globalization.CultureInfo.InvariantCulture));
 					if (bloud) { Console.WriteLine("S Pushing " + tok.Value + Environment.NewLine); }
 				}
 				if (tok.Type.Equals(TokenType.UnaryMin)) {
