@@ -85,6 +85,14 @@ namespace A
                 this[index].QE = null;
                 base.RemoveItem(index);
             }
+
+            protected override void SetItem(int index, RGI item)
+            {
+                GUH.GE(GUH.XE<RGI>(DNH.GE, item), item.QE == null || item == this[index]);
+                this[index].QE = null;
+                item.QE = _owner;
+                base.SetItem(index, item);
+            }
         }
     }
 }
