@@ -66,6 +66,12 @@ namespace A
         if (!this.RB(timeout))
           return ATL.EB(3908) != 0;
       }
+      catch (AbandonedMutexException)
+      {
+        // The wait still took ownership of the abandoned native lock, so it is given back.
+        this.AB();
+        return ATL.EB(3912) != 0;
+      }
       catch (Exception)
       {
         return ATL.EB(3912) != 0;
