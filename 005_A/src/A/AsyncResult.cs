@@ -120,6 +120,12 @@ namespace A
             {
                 if (this.IsCompleted)
                 {
+                    lock (this)
+                        if (this.waitHandle != null)
+                        {
+                            this.waitHandle.Close();
+                            this.waitHandle = null;
+                        }
                     if (this.Error != null)
                         throw this.Error;
                     return this.Value;
