@@ -85,7 +85,7 @@ namespace A
                     return VIO.EX(5860) != 0;
                 }
                 value.EX = this;
-                value.XX = raw;
+                value.XX = index;
                 value.EX(VIO.EX(5864));
             }
             else
