@@ -62,9 +62,9 @@ namespace A
 				{
 					return;
 				}
-				// A read that times out after 1000 ms ends in EndRead throwing, and that stops the
-				// loop the same way as a device error.
-				b.ReadTimeout = 1000;
+				// Reads wait without a time limit, so an idle device does not end the loop; only
+				// a device error or a closed stream stops it.
+				b.ReadTimeout = Timeout.Infinite;
 				if (this.running)
 				{
 					throw new InvalidOperationException("[HID] Already reading device!");
