@@ -71,7 +71,7 @@ namespace A
         private void SetField(ZSW field, uint value)
         {
             int index = (int)field;
-            set_BY(get_BY() & (uint)(ZVW.TY(988) << ((index << ZVW.TY(992)) & ZVW.TY(996))));
+            set_BY(get_BY() & ~((uint)ZVW.TY(1000) << ((index << ZVW.TY(992)) & ZVW.TY(996))));
             set_BY(get_BY() | (value & (uint)ZVW.TY(1000)) << ((index << ZVW.TY(1004)) & ZVW.TY(1008)));
         }
 
