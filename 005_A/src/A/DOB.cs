@@ -114,6 +114,7 @@ namespace A
                 }
             }
             var filePath = GetFilePath(name, key);
+            lock (this.FN)
             using (var fs = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Read | FileAccess.Write, FileShare.Read | FileShare.Write))
             {
                 int fileHandle = (int)fs.SafeFileHandle.DangerousGetHandle();
@@ -147,9 +148,9 @@ namespace A
                 }
                 catch (DllNotFoundException)
                 {
-                    // A missing native library is not treated as an error here; the fixed handle
-                    // value stands in for a real one so the mapping can still go ahead.
-                    shmHandle = 23;
+                    // A missing native library is passed on to the caller, since no shared
+                    // memory handle can be opened without it.
+                    throw;
                 }
                 // A negative handle means opening the shared memory failed.
                 if (shmHandle < 0)
@@ -504,13 +505,13 @@ namespace A
             }
 
             /// <summary>
-            /// Writes only when at least 3000 ticks have passed, so that idle refreshes do not
-            /// rewrite the block. The unsigned compare also treats a negative gap as large.
+            /// Writes whenever the tick has moved on, so the stamp is renewed before the block is
+            /// treated as stale.
             /// </summary>
             private State? Heartbeat(State a)
             {
                 int tick = this._owner.GetTick();
-                if ((uint)(tick - a.Tick) < 3000u)
+                if (a.Tick == tick)
                 {
                     return null;
                 }
@@ -600,6 +601,10 @@ namespace A
 
             public override void Dispose()
             {
+                if (this._registration == null)
+                {
+                    return;
+                }
                 this._owner.Unregister(ref this._registration);
                 // Releases the lock if this instance still owns it, so a disposed holder does not
                 // block others until the timeout runs out.
