@@ -178,6 +178,16 @@ namespace A {
 				base.RemoveItem(index);
 				this._report.QS();
 			}
+
+			protected override void SetItem(int index, ZVJ item) {
+				// The same checks as an insert apply, except that an item may replace itself.
+				MQJ.NS(MQJ.TS<ZVJ>(FQJ.NS, item), item.ZA == null || this[index] == item);
+
+				this[index].ZA = null;
+				item.ZA = this._report;
+				base.SetItem(index, item);
+				this._report.QS();
+			}
 		}
 	}
 }
