@@ -94,10 +94,10 @@ namespace A
                 {
                     return CUT.YY(5928) != 0;
                 }
-                // For an array field the logical value itself is stored in PY, where a variable
+                // For an array field the computed array index is stored in PY, where a variable
                 // field stores the element index.
                 value.YY = this;
-                value.PY = logicalValue;
+                value.PY = index;
                 value.YY(CUT.YY(5932));
             }
             else
