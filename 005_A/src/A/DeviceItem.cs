@@ -97,6 +97,14 @@ namespace A
 				base[index].DeviceItem = null;
 				base.RemoveItem(index);
 			}
+
+			protected override void SetItem(int index, Report item)
+			{
+				Throw.If.Null(item).False(item.DeviceItem == null || item == base[index]);
+				base[index].DeviceItem = null;
+				item.DeviceItem = this._deviceItem;
+				base.SetItem(index, item);
+			}
 		}
 	}
 }
