@@ -231,7 +231,7 @@ namespace A
                 }
                 if (value >= CUT.YY(6324) && value <= CUT.YY(6328))
                 {
-                    this.DataValue = (uint)(sbyte)value;
+                    this.DataValue = (uint)(byte)(sbyte)value;
                     if (value < CUT.YY(6332))
                     {
                         this.Data.Add((byte)CUT.YY(6336));
@@ -240,7 +240,7 @@ namespace A
                 }
                 else if (value >= CUT.YY(6340) && value <= CUT.YY(6344))
                 {
-                    this.DataValue = (uint)(short)value;
+                    this.DataValue = (uint)(ushort)(short)value;
                     if (value < CUT.YY(6348))
                     {
                         this.Data.Add((byte)CUT.YY(6352));
