@@ -56,8 +56,19 @@ internal sealed partial class FAO : MOW
         VNW.FS(ref _currentSettings);
         _handle = handle;
 
-        this.XM();
-        this.UpdateSettings();
+        try
+        {
+            this.XM();
+            this.UpdateSettings();
+        }
+        catch
+        {
+            _handle = -1;
+            VNW.ZF((() => VNW.GS(handle, 0, ref _originalSettings)));
+            VNW.ZF((() => VNW.AS(handle, VNW.AF)));
+            VNW.ZF((() => VNW.CF(handle)));
+            throw;
+        }
     }
     
     protected override void Dispose(bool disposing)
@@ -67,12 +78,11 @@ internal sealed partial class FAO : MOW
         {
             lock (_syncRoot)
             {
-                // Swapped out atomically so a second Dispose sees 0 and skips the restore and
+                // Swapped out atomically so a second Dispose sees -1 and skips the restore and
                 // close.
-                int handle = Interlocked.Exchange(ref _handle, 0);
+                int handle = Interlocked.Exchange(ref _handle, -1);
                 
-                // Note that 0 also passes this test, so the restore and close still run after an
-                // earlier dispose.
+                // After an earlier dispose the handle is -1, so the restore and close are skipped.
                 if (handle >= 0)
                 {
                     VNW.ZF((() => VNW.GS(handle, 0, ref _originalSettings)));
