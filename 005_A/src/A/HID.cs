@@ -113,6 +113,14 @@ namespace A
                 this[index].ParentItem = null;
                 base.RemoveItem(index);
             }
+
+            protected override void SetItem(int index, XSH item)
+            {
+                GUH.GE(GUH.XE<XSH>(DNH.GE, item), item.ParentItem == null || item == this[index]);
+                this[index].ParentItem = null;
+                item.ParentItem = _owner;
+                base.SetItem(index, item);
+            }
         }
     }
 }
