@@ -264,6 +264,7 @@ internal sealed partial class HIO : XHW
                         AIO.SI("subsystem_iokit_registrydeviceattached callback.");
                         
                         SignalDeviceListChanged(ref _deviceListToken);
+                        SignalDeviceListChanged(ref _extendedListToken);
                     }
                 }
                 finally
@@ -326,8 +327,8 @@ internal sealed partial class HIO : XHW
         {
             outDeviceListChangeToken = _extendedListToken;
             
-            // Reads _extendedListToken, which SignalDeviceListChanged never replaces, so after the
-            // first listing this cache stays valid.
+            // Reads _extendedListToken, which the hotplug loop replaces on each device change, so
+            // this cache stays valid only until the next change.
             if (outDeviceListChangeToken == _identifiedKeysToken)
             {
                 return _identifiedKeys;
