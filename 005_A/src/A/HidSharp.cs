@@ -164,8 +164,13 @@ namespace A {
 			handle = openedHandle;
 			// KX applies the initial settings, which are marked as changed above so the first call
 			// writes them.
-			MX();
-			KX();
+			try {
+				MX();
+				KX();
+			} catch {
+				Dispose(true);
+				throw;
+			}
 		}
 
 		/// <summary>
