@@ -434,7 +434,7 @@ namespace A
                 if (padding > 0)
                 {
                     SetButtonGlobals(padding);
-                    _builder.AddMain(mainItem, 0);
+                    _builder.AddMain(mainItem, 1);
                     bitOffset = bitOffset + padding;
                 }
             }
