@@ -257,7 +257,7 @@ namespace A
 				{
 					// Negative values are stored in their smallest two's-complement width; extra
 					// bytes are added where needed so the size is still a valid one.
-					QN = (uint)(sbyte)value;
+					QN = (uint)(byte)value;
 					if (value < DSP.ON(6256))
 					{
 						VN.Add((byte)DSP.ON(6260));
@@ -265,7 +265,7 @@ namespace A
 				}
 				else if (value >= DSP.ON(6264) && value <= DSP.ON(6268))
 				{
-					QN = (uint)(short)value;
+					QN = (uint)(ushort)value;
 					if (value < DSP.ON(6272))
 					{
 						VN.Add((byte)DSP.ON(6276));
