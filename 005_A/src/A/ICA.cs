@@ -30,7 +30,7 @@ namespace A
             int index = (int)kind;
             // Clears the target field before the OR, so an older value never mixes with the new
             // one.
-            WB &= (uint)(ATL.EB(992) << (index << ATL.EB(996) & ATL.EB(1000)));
+            WB &= ~(uint)(ATL.EB(992) << (index << ATL.EB(996) & ATL.EB(1000)));
             WB |= (value & (uint)ATL.EB(1004)) << ((index << ATL.EB(1008)) & ATL.EB(1012));
         }
         /// <summary>
