@@ -47,8 +47,19 @@ namespace A
 			// settings are applied to it.
 			BAU.XK(ref KK);
 			rk = handle;
-			NK();
-			TK();
+			try
+			{
+				NK();
+				TK();
+			}
+			catch
+			{
+				Interlocked.Exchange(ref rk, KBO.XK(5116));
+				int restoreResult = BAU.XK(new Func<int>(() => BAU.XK(handle, KBO.XK(5900), ref rh)));
+				int unlockResult = BAU.XK(new Func<int>(() => BAU.KK(handle, BAU.ez)));
+				int closeResult = BAU.XK(new Func<int>(() => BAU.XK(handle)));
+				throw;
+			}
 		}
 
 		protected override void Dispose(bool disposing)
