@@ -156,7 +156,7 @@ namespace A
             if ((ushort)status == YUV.DF(4376)) { PKV.DF(report.get_ZF(), LUV.FF(8629)); }
             // The status is split into two bytes, low byte first, and sent as a feature report.
             data = new byte[YUV.DF(4380)]; data[YUV.DF(4384)] = (byte)(ushort)status; data[YUV.DF(4388)] = (byte)((ushort)status >> YUV.DF(4392));
-            AS(feature, data);
+            AS(feature, data, YUV.DF(4316), data.Length, settings);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
