@@ -107,8 +107,8 @@ namespace A
 					this.AppendReport(readBuffer, 0, count);
 					beginRead();
 				};
-				beginRead();
 				this.dataAvailable.Reset();
+				beginRead();
 			}
 			finally
 			{

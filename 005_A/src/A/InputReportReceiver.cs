@@ -145,7 +145,7 @@ namespace A
 					if (maxLength == 0) { return; }
 				}
 
-				data.Stream.ReadTimeout = 0;
+				data.Stream.ReadTimeout = Timeout.Infinite;
 
 				// Only one read loop per receiver; starting again before Stopped fires throws.
 				if (this.isRunning)
@@ -211,12 +211,12 @@ namespace A
 					action.Invoke();
 				};
 
+				// Runs before the first read is issued, so a completion that sets the handle is
+				// not cleared.
+				this.waitHandle.Reset();
+
 				// Start it off.
 				action.Invoke();
-
-				// Runs after the first read is issued; if that read already completed and set the
-				// handle, this reset can hide data until the next arrival.
-				this.waitHandle.Reset();
 			}
 
 			// Handlers run outside the lock so they can call TryRead without deadlocking.
