@@ -201,7 +201,7 @@ namespace A {
 				}
 
 				if (value >= BPJ.TS(5904) && value <= BPJ.TS(5908)) {
-					this.IS = (uint)(sbyte)value;
+					this.IS = (uint)(byte)value;
 
 					if (value < BPJ.TS(5912)) {
 						this.QS.Add((byte)BPJ.TS(5916));
@@ -211,7 +211,7 @@ namespace A {
 				}
 
 				if (value >= BPJ.TS(5920) && value <= BPJ.TS(5924)) {
-					this.IS = (uint)(short)value;
+					this.IS = (uint)(ushort)value;
 
 					if (value < BPJ.TS(5928)) {
 						this.QS.Add((byte)BPJ.TS(5932));
