@@ -100,7 +100,7 @@ namespace A
 		public override int ValueB { get { return 0x10000; } }
 
 		public override int ValueC { get { return 2048; } }
-		public override int InterruptedErrorCode { get { return 0x0100; } }
+		public override int InterruptedErrorCode { get { return 4; } }
 
 		public override IntPtr MapMemory(IntPtr address, UIntPtr length, int protection, int flags, int fd, long offset)
 		{
