@@ -84,8 +84,19 @@ namespace A
             RY = DY;
             OLC.XQ(ref RY);
             OY = handle;
-            UV();
-            AV();
+            try
+            {
+                UV();
+                AV();
+            }
+            catch
+            {
+                Interlocked.Exchange(ref OY, ZVW.TY(652));
+                OLC.QH((Func<int>)(() => OLC.JH(handle, ZVW.TY(6980), ref DY)));
+                OLC.QH((Func<int>)(() => OLC.UQ(handle, OLC.HT)));
+                OLC.QH((Func<int>)(() => OLC.DQ(handle)));
+                throw;
+            }
         }
 
         /// <summary>
