@@ -82,6 +82,11 @@ namespace A
 				int nextByte = this.ReadByte();
 				if (nextByte < ATL.EB(400))
 				{
+					if (list.Count == 0)
+					{
+						return null;
+					}
+					matched = 0;
 					break;
 				}
 				list.Add((byte)nextByte);
@@ -91,7 +96,22 @@ namespace A
 				}
 				else
 				{
-					matched = (nextByte == (int)bytes[0]) ? 1 : ATL.EB(408);
+					int previous = matched;
+					matched = ATL.EB(408);
+					for (int length = previous; length > 0; length--)
+					{
+						int offset = list.Count - length;
+						int i = 0;
+						while (i < length && list[offset + i] == bytes[i])
+						{
+							i++;
+						}
+						if (i == length)
+						{
+							matched = length;
+							break;
+						}
+					}
 					flag = false;
 				}
 			}
