@@ -74,7 +74,7 @@ namespace A
 					return DSP.ON(5852) != 0;
 				}
 				e.JN = this;
-				e.RN = f;
+				e.RN = g;
 				e.DN(DSP.ON(5856));
 			}
 			return DSP.ON(5860) != 0;
