@@ -27,6 +27,8 @@ namespace A
 
 		private int _notifyHandle;
 
+        private bool _notifyHandleOpen;
+
         private Dictionary<int, Watch> _watches;
 
         private Thread _thread;
@@ -49,13 +51,14 @@ namespace A
                 // The notification handle and the reader thread are created together on the first
                 // registration that has a file path.
                 var isRunning = _thread != null;
-				if (!isRunning)
+				if (!isRunning && !_notifyHandleOpen)
                 {
                     _notifyHandle = TEF.OG();
                     if (_notifyHandle < 0)
                     {
                         throw new InvalidOperationException("Kernel tidak mendukung System V IPC.");
                     }
+                    _notifyHandleOpen = true;
                 }
                 int cmdFlg = TEF.MG(_notifyHandle, filePath, 493);
                 if (cmdFlg < 0)
