@@ -49,11 +49,11 @@ namespace A
 		}
 
 		/// <summary>
-		/// Decodes a 5-bit value to signed: 0..15 stay, 16..24 map to 0..8. Above 24 throws.
+		/// Decodes a 5-bit value to signed: 0..15 stay, 16..31 map to -16..-1. Above 31 throws.
 		/// </summary>
 		public static int YY(uint s)
 		{
-			if (s > 24)
+			if (s > 31)
 			{
 				throw new ArgumentOutOfRangeException(PUT.YY(3934), PUT.YY(3945));
 			}
@@ -63,7 +63,7 @@ namespace A
 			}
 			else
 			{
-				return (int)s - (8 * 2);
+				return (int)s - (8 * 4);
 			}
 		}
 
@@ -77,8 +77,8 @@ namespace A
 		}
 
 		/// <summary>
-		/// Accepts -16..15; negatives are stored as s+16, e.g. -3 becomes 13. Note this does not
-		/// round-trip through the decoder, which maps 13 back to 13.
+		/// Accepts -16..15; negatives are stored as s+32, e.g. -3 becomes 29. This round-trips
+		/// through the decoder, which maps 29 back to -3.
 		/// </summary>
 		public static uint PY(int s)
 		{
@@ -92,7 +92,7 @@ namespace A
 			}
 			else
 			{
-				return (uint)(s + (8 * 2));
+				return (uint)(s + (8 * 4));
 			}
 		}
 
