@@ -58,6 +58,15 @@ namespace A
                 base.RemoveItem(index);
                 this.report.InvalidateLength();
             }
+            protected override void SetItem(int index, DataItem item)
+            {
+                DataItem old = base[index];
+                JFT check = LFT.YY(LFT.YY<DataItem>(JFT.YY, item), item.Report == null || object.ReferenceEquals(old, item));
+                old.Report = null;
+                item.Report = this.report;
+                base.SetItem(index, item);
+                this.report.InvalidateLength();
+            }
         }
         public Report()
         {
