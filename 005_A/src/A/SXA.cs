@@ -74,6 +74,14 @@ namespace A
 			{
 				if (this.IsCompleted)
 				{
+					lock (this)
+					{
+						if (this.waitHandle != null)
+						{
+							this.waitHandle.Close();
+							this.waitHandle = null;
+						}
+					}
 					if (this.GetException() != null)
 					{
 						throw this.GetException();

@@ -764,6 +764,14 @@ namespace HidSharp
         {
           if (this.IsCompleted)
           {
+            lock (this)
+            {
+              if (this.completeWaitHandle != null)
+              {
+                this.completeWaitHandle.Close();
+                this.completeWaitHandle = null;
+              }
+            }
             if (this.Exception != null)
             {
               // Throwing the stored exception again replaces its original stack trace with this
