@@ -2,7 +2,7 @@ namespace A
 {
     abstract class SharedHandleStream : ENU
     {
-        readonly ONU _handleCounter;
+        ONU _handleCounter;
         /// <summary>
         /// Derived streams free their own handle here.
         /// </summary>
