@@ -36,8 +36,8 @@ namespace A
 		}
 
 		/// <summary>
-		/// On AbandonedMutexException this returns true but lockHandle stays null, so there is
-		/// nothing to dispose to release.
+		/// An abandoned native mutex counts as acquired, so a normal lockHandle is returned and
+		/// must be disposed.
 		/// </summary>
 		public bool TryLock(int timeout, out IDisposable lockHandle)
 		{
@@ -79,6 +79,7 @@ namespace A
 			{
 				if (!AcquireCore(timeout)) { return false; }
 			}
+			catch (AbandonedMutexException) { }
 			catch (Exception) { return false; }
 
 			// A second native acquire on the same object before release throws.
