@@ -65,8 +65,19 @@ namespace A
             BUA.VN(ref QT);
 
             CB = handle;
-            GM();
-            LM();
+            try
+            {
+                GM();
+                LM();
+            }
+            catch
+            {
+                CB = ATL.EB(656);
+                BUA.EH(() => BUA.ZN(handle, ATL.EB(6836), ref ZB));
+                BUA.EH(() => BUA.JN(handle, BUA.AT));
+                BUA.EH(() => BUA.YN(handle));
+                throw;
+            }
         }
 
         /// <summary>
