@@ -78,7 +78,7 @@ namespace A
         private void SetRawExponent(ESH kind, uint value)
         {
             int index = (int) kind;
-            this.RawValue = this.RawValue & ((uint) (NVL.V(0x334) << ((index << NVL.V(0x338)) & NVL.V(0x33c))));
+            this.RawValue = this.RawValue & ~((uint) (NVL.V(0x334) << ((index << NVL.V(0x338)) & NVL.V(0x33c))));
             this.RawValue = this.RawValue | ((value & ((uint) NVL.V(0x340))) << ((index << NVL.V(0x344)) & NVL.V(0x348)));
         }
 

@@ -63,7 +63,7 @@ namespace HidSharp.Reports
 		void SetNibble(UnitKind kind, uint value)
 		{
 			var shift = (int)kind;
-			RawValue &= (uint)(LMR.FX(1136) << (shift << LMR.FX(1140) & LMR.FX(1144)));
+			RawValue &= ~(uint)(LMR.FX(1136) << (shift << LMR.FX(1140) & LMR.FX(1144)));
 			RawValue |= ((value & (uint)LMR.FX(1148)) << (shift << LMR.FX(1152) & LMR.FX(1156)));
 		}
 
