@@ -94,6 +94,11 @@ namespace A
 					return false;
 				}
 			}
+			catch (AbandonedMutexException)
+			{
+				this.RI();
+				return false;
+			}
 			catch (Exception)
 			{
 				return false;

@@ -80,6 +80,11 @@ namespace A
 				if (!VN(timeout))
 					return DSP.ON(4048) != 0;
 			}
+			catch (AbandonedMutexException)
+			{
+				ZN();
+				return DSP.ON(4052) != 0;
+			}
 			catch (Exception)
 			{
 				return DSP.ON(4052) != 0;
