@@ -124,7 +124,7 @@ namespace A
                     case RSP.ZH:
                         return EQP.ZH;
                     case RSP.OH:
-                        return EQP.HH;
+                        return EQP.OH;
                     case RSP.AH:
                         return EQP.AH;
                     default:
