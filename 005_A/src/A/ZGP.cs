@@ -62,11 +62,19 @@ namespace A
             _configPointer = _parameters;
             DBP.WM(ref _configPointer);
 
-            // The handle is published only after setup succeeds, so Dispose never sees a
-            // half-built object.
+            // The handle is stored before HD and UpdateConfig run, so Dispose can release it if
+            // either of them fails.
             _handle = handle;
-            HD();
-            UpdateConfig();
+            try
+            {
+                HD();
+                UpdateConfig();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         protected override void Dispose(bool disposing)
