@@ -260,7 +260,7 @@ namespace A
                 }
                 if (value >= VIO.EX(6256) && value <= VIO.EX(6260))
                 {
-                    DataValue = (uint)(sbyte)value;
+                    DataValue = (uint)(byte)value;
                     // Negative values get the extra sign bytes needed to reach the stored width,
                     // since DataValue picks its width from the unsigned value.
                     if (value < VIO.EX(6264))
@@ -271,7 +271,7 @@ namespace A
                 }
                 else if (value >= VIO.EX(6272) && value <= VIO.EX(6276))
                 {
-                    DataValue = (uint)(short)value;
+                    DataValue = (uint)(ushort)value;
                     if (value < VIO.EX(6280))
                     {
                         data.Add((byte)VIO.EX(6284));
