@@ -43,7 +43,7 @@ namespace A
 				this._reportIndexById[r.FX] = currentReportIndex;
 
 				var itemOffsets = new List<int> {
-					LMR.FX(2164)
+					entriesLength
 				};
 				var itemOffsetsIndex = LMR.FX(2168);
 				foreach (var i in r.FX)
@@ -344,6 +344,14 @@ namespace A
 				this[index].Parent = null;
 				base.RemoveItem(index);
 			}
+
+			protected override void SetItem(int index, DescriptorItem item)
+			{
+				ISR.FX(ISR.FX<DescriptorItem>(ESR.FX, item), item.Parent == null || item == this[index]);
+				this[index].Parent = null;
+				item.Parent = this._owner;
+				base.SetItem(index, item);
+			}
 		}
 	}
 
@@ -407,6 +415,14 @@ namespace A
 			{
 				this[index].FX = null;
 				base.RemoveItem(index);
+			}
+
+			protected override void SetItem(int index, KHR item)
+			{
+				ISR.FX(ISR.FX<KHR>(ESR.FX, item), item.FX == null || item == this[index]);
+				this[index].FX = null;
+				item.FX = this._owner;
+				base.SetItem(index, item);
 			}
 		}
 	}

@@ -40,7 +40,7 @@ namespace HidSharp {
 
                 // Same prefix layout per data item: item d owns [itemStarts[d], itemStarts[d+1])
                 // within the flat value array.
-                var itemStarts = new List<int>            { 0 };
+                var itemStarts = new List<int>            { valueCount };
                 foreach (var dataItem in report.DataItems) {
                     var elementCount = dataItem.ElementCount;
                     var usages = dataItem.Usages;
