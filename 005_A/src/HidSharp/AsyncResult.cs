@@ -95,7 +95,17 @@ namespace HidSharp {
         internal static T End (IAsyncResult asyncResult) {
             if (asyncResult == null)
                 throw new ArgumentNullException("asyncResult");
-            return ((AsyncResult<T>)asyncResult).WaitForResult();
+            var typedResult = (AsyncResult<T>)asyncResult;
+            try {
+                return typedResult.WaitForResult();
+            } finally {
+                lock (typedResult) {
+                    if (typedResult._waitHandle != null) {
+                        typedResult._waitHandle.Close();
+                        typedResult._waitHandle = null;
+                    }
+                }
+            }
         }
 
 #region Members
