@@ -137,9 +137,9 @@ namespace HidSharp
             get
             {
                 var bytes = _guid.ToByteArray();
-                return bytes[0] == 0 && bytes[1] == 0 && bytes[2] == 0 && bytes[3] == 0x40
-                    && bytes[4] == 0xa0 && bytes[5] == 0 && bytes[6] == 0 && bytes[7] == 0xaa
-                    && bytes[8] == 0xbb && bytes[9] == 0xbb && bytes[10] == 0xbb && bytes[11] == 0xbb;
+                return bytes[4] == 0 && bytes[5] == 0 && bytes[6] == 0 && bytes[7] == 0
+                    && bytes[8] == 0x40 && bytes[9] == 0xa0 && bytes[10] == 0xaa && bytes[11] == 0xaa
+                    && bytes[12] == 0xb && bytes[13] == 0xb && bytes[14] == 0xb && bytes[15] == 0xb;
             }
         }
 
