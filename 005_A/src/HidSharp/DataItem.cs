@@ -77,8 +77,8 @@ namespace HidSharp
 
         /// <summary>
         /// For array items the logical value is a usage selector. A value whose index is below the
-        /// limit gives false and leaves value as default. Otherwise ElementIndex holds that logical
-        /// value and the stored value comes from a table constant.
+        /// limit gives false and leaves value as default. Otherwise ElementIndex holds the index
+        /// computed from that logical value and the stored value comes from a table constant.
         /// </summary>
         public bool TryReadValue(byte[] buffer, int bitOffset, int elementIndex, out DataValue value)
         {
@@ -87,13 +87,13 @@ namespace HidSharp
 
             if (IsArray)
             {
-                int index = DataConvert.IndexFromLogical(this, logicalValue);
+                int index = DataConvert.DataIndexFromLogical(this, logicalValue);
                 if (index < ConstantTable.Int32(4316)) { return ConstantTable.Int32(4320) != 0; }
 
                 value.DataItem = this;
-                // In array mode ElementIndex holds the logical value, not the element position
-                // passed in.
-                value.ElementIndex = logicalValue;
+                // In array mode ElementIndex holds the index computed from the logical value, not
+                // the element position passed in.
+                value.ElementIndex = index;
                 value.SetLogicalValue(ConstantTable.Int32(4324));
             }
             else
