@@ -72,6 +72,20 @@ namespace HidSharp
                 this[index].Parent = null;
                 base.RemoveItem(index);
             }
+
+            protected override void SetItem(int index, Element item)
+            {
+                Check.IsNotNull(item);
+                var old = this[index];
+                old.Parent = null;
+                if (item.Parent != null)
+                {
+                    old.Parent = _item;
+                    Check.IsTrue(false);
+                }
+                item.Parent = _item;
+                base.SetItem(index, item);
+            }
         }
     }
 }
