@@ -77,10 +77,17 @@ namespace HidSharp.IO
                     }
                     break;
                 }
-                // On a mismatch the match restarts at zero without rechecking this byte against
-                // the start of the terminator, so overlapping terminators such as "aab" can be
-                // missed.
+                // On a mismatch the match restarts from the longest tail of the bytes read, this
+                // byte included, that is a prefix of the terminator.
+                int previous = matched;
                 matched = LMR.FX(484);
+                for (int length = previous; length > 0; length--)
+                {
+                    int offset = bytes.Count - length;
+                    int i = 0;
+                    while (i < length && bytes[offset + i] == endingBytes[i]) { i++; }
+                    if (i == length) { matched = length; break; }
+                }
             }
             // Removes the matched terminator bytes; for ending "\r\n" and input "ok\r\n", 4 bytes
             // are read and 2 removed, leaving "ok".
