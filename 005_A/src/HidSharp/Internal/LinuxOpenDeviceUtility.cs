@@ -34,7 +34,7 @@ namespace HidSharp.Internal
             if (lockPath != null)
             {
                 bool started = _WatchThread != null;
-                if (!started)
+                if (!started && _NotifyHandle < 0)
                 {
                     _NotifyHandle = LinuxLibrary.InotifyInit();
                     if (_NotifyHandle < 0)
@@ -141,7 +141,7 @@ namespace HidSharp.Internal
             internal int? WatchDescriptor;
         }
 
-        int _NotifyHandle;
+        int _NotifyHandle = -1;
         Dictionary<int, WatchHandle> _Watches;
         Thread _WatchThread;
     }
