@@ -524,6 +524,7 @@ namespace HidSharp.Internal
 
             public override void Dispose()
             {
+                if (_WorkerHandle == null) { return; }
                 _Owner.RemoveWorker(ref _WorkerHandle);
                 Update(Detach);
             }
