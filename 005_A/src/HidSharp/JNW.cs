@@ -121,7 +121,10 @@ namespace HidSharp
 			while (true)
 			{
 				IntPtr runLoop = ZA;
-				OWW.XS(runLoop);
+				if (runLoop != IntPtr.Zero)
+				{
+					OWW.XS(runLoop);
+				}
 				try
 				{
 					if (JA.Join(20))
@@ -157,9 +160,9 @@ namespace HidSharp
 			if (result == 0 && !(reportLength == IntPtr.Zero) && type == 0)
 			{
 				bool flag = ((ZLW)RS).QS;
-				// Reserves 2 or 6 leading bytes ahead of the report data, depending on the device
+				// Reserves 0 or 1 leading report-ID byte ahead of the report data, depending on the device
 				// flag.
-				int offset = flag ? 2 : 6;
+				int offset = flag ? 0 : 1;
 				byte[] buffer = new byte[checked((int)reportLength + offset)];
 				Marshal.Copy(report, buffer, offset, (int)reportLength);
 				Queue<byte[]> queue = SA;
