@@ -58,7 +58,7 @@ namespace HidSharp
           foreach (ReportDescriptorItem dataItem in report.DataItems)
           {
             int elementCount = dataItem.ElementCount;
-            int usageCount = dataItem.UsageMaxs.Count;
+            int usageCount = dataItem.Usages.Count;
 
             // Values are created for a data item only when its usages map one-to-one onto slots.
             // An array item needs one usage per logical value, for example a logical range of 1..4
@@ -385,6 +385,14 @@ namespace HidSharp
           base[index].CollectionParent = null;
           base.RemoveItem(index);
         }
+
+        protected override void SetItem(int index, Library item)
+        {
+          Throw.If.Null(item).False(item.CollectionParent == null || item == base[index]);
+          base[index].CollectionParent = null;
+          item.CollectionParent = this.parent;
+          base.SetItem(index, item);
+        }
       }
     }
 
@@ -466,6 +474,14 @@ namespace HidSharp
         {
           base[index].Parent = null;
           base.RemoveItem(index);
+        }
+
+        protected override void SetItem(int index, Report item)
+        {
+          Throw.If.Null(item).False(item.Parent == null || item == base[index]);
+          base[index].Parent = null;
+          item.Parent = this.parent;
+          base.SetItem(index, item);
         }
       }
     }
