@@ -130,8 +130,8 @@ namespace HidSharp
         }
 
         /// <summary>
-        /// Returns candidate paths whose udev device has a device node. The outer loop repeats the
-        /// full candidate scan once per enumerated entry, so one path can appear several times.
+        /// Returns candidate paths whose udev device has a device node and whose syspath matches
+        /// an entry enumerated under the same parent.
         /// </summary>
         public override string[] GetRelatedDevicePaths() 
         {
@@ -180,10 +180,11 @@ namespace HidSharp
                                                                     if (candidateDevice != IntPtr.Zero) 
                                                                     {
                                                                         string candidateNode = LibUdev.Instance.GetDevnode(candidateDevice);
-                                                                        if (candidateNode != null) 
+                                                                        if (candidateNode != null && name == LibUdev.Instance.GetSyspath(candidateDevice)) 
                                                                         {
                                                                             paths.Add(candidate);
                                                                         }
+                                                                        LibUdev.Instance.UnrefDevice(candidateDevice);
                                                                     }
                                                                     i = i + ConstantTable.Get(236);
                                                                 }
