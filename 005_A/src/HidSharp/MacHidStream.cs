@@ -119,7 +119,10 @@ namespace HidSharp
             while (true) 
             {
                 runLoop = _readRunLoop;
-                MacNativeMethods.CFRunLoopStop(runLoop);
+                if (runLoop != System.IntPtr.Zero) 
+                {
+                    MacNativeMethods.CFRunLoopStop(runLoop);
+                }
                 try 
                 {
                     if (_readThread.Join(ConstantTable.Get(1480))) 
