@@ -90,7 +90,7 @@ namespace HidSharp.Net
             }
 
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            connectAction(socket);
+            try { connectAction(socket); } catch { socket.Close(); throw; }
             socket.NoDelay = true;
 
             _connection = new NetPacketConnection(new NetConnection(socket));
@@ -938,7 +938,7 @@ namespace HidSharp.Net
                     throw new System.IO.IOException("GetFeature failed.");
                 }
 
-                Array.Copy(result, 0, buffer, offset, count);
+                Array.Copy(result, 0, buffer, offset, result.Length);
             }
 
             public override void SetFeature(byte[] buffer, int offset, int count)
