@@ -149,7 +149,7 @@ namespace HidSharp.Net
 
                     if (disconnect) { break; }
 
-                    if (!Connection.Connection.TrySendData()) { break; }
+                    lock (SyncRoot) { if (!Connection.Connection.TrySendData()) { break; } }
 
                     // Waits up to 1000 ms, so the loop wakes at least once a second even with no
                     // traffic. Notify from OnCompletionEnqueue ends the wait early.
@@ -163,16 +163,16 @@ namespace HidSharp.Net
             finally
             {
                 if (connection != null) { connection.Dispose(); }
-            }
 
-            Server.DeviceList.Changed -= HandleDeviceListChanged;
+                Server.DeviceList.Changed -= HandleDeviceListChanged;
 
-            // CloseStream removes the entry, so taking First() on each pass empties the dictionary
-            // without changing it mid-enumeration.
-            while (Streams.Count > 0)
-            {
-                var kv = Streams.First();
-                CloseStream(kv.Key, kv.Value);
+                // CloseStream removes the entry, so taking First() on each pass empties the dictionary
+                // without changing it mid-enumeration.
+                while (Streams.Count > 0)
+                {
+                    var kv = Streams.First();
+                    CloseStream(kv.Key, kv.Value);
+                }
             }
         }
 
