@@ -154,13 +154,15 @@ namespace HidSharp.Platform.Linux
                                                     for (int i = Numbers.Get(224); i < candidates.Length; i += Numbers.Get(228))
                                                     {
                                                         string candidate = (string)candidates[i];
-                                                        // The handle from CreateDeviceFromName is only
-                                                        // tested here and is not released in this loop.
+                                                        // The handle from CreateDeviceFromName is tested
+                                                        // here and released at the end of each pass.
                                                         IntPtr candidateDevice = LinuxUdevHelper.CreateDeviceFromName(udev, candidate);
-                                                        if (candidateDevice != IntPtr.Zero && Udev.Instance.GetDeviceNode(candidateDevice) != null)
+                                                        if (candidateDevice != IntPtr.Zero && Udev.Instance.GetDeviceNode(candidateDevice) != null &&
+                                                            Udev.Instance.GetSyspath(candidateDevice) == entryName)
                                                         {
                                                             names.Add(candidate);
                                                         }
+                                                        if (candidateDevice != IntPtr.Zero) { Udev.Instance.ReleaseDevice(candidateDevice); }
                                                     }
                                                 }
                                             }
