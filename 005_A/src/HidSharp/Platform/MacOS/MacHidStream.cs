@@ -93,7 +93,7 @@ namespace HidSharp.Platform.MacOS
             while (true)
             {
                 IntPtr runLoop = _readRunLoop;
-                MacNative.CFRunLoopStop(runLoop);
+                if (runLoop != IntPtr.Zero) { MacNative.CFRunLoopStop(runLoop); }
 
                 try
                 {
