@@ -63,8 +63,16 @@ namespace HidSharp.Platform.MacOS
             NativeMethods.cfmakeraw(ref _newSettings);
 
             _handle = handle;
-            HandleInitAndOpen();
-            UpdateSettings();
+            try
+            {
+                HandleInitAndOpen();
+                UpdateSettings();
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
         }
 
         protected override void Dispose(bool disposing)
