@@ -143,7 +143,7 @@ namespace HidSharp.Platform.MacOS
 
         /// <summary>
         /// Walks the parent device's children and collects names whose devices report a file system
-        /// name; returns an empty array when any step fails.
+        /// name and a syspath matching a child entry; returns an empty array when any step fails.
         /// </summary>
         public override string[] DX()
         {
@@ -196,10 +196,11 @@ namespace HidSharp.Platform.MacOS
                                                                     if (namedDevice != IntPtr.Zero)
                                                                     {
                                                                         string namedFileSystemName = XUR.OC.EX(namedDevice);
-                                                                        if (namedFileSystemName != null)
+                                                                        if (namedFileSystemName != null && XUR.OC.IX(namedDevice) == entryName)
                                                                         {
                                                                             results.Add(name);
                                                                         }
+                                                                        XUR.OC.KX(namedDevice);
                                                                     }
                                                                 }
                                                             }
