@@ -85,6 +85,7 @@ namespace HidSharp.Platform
             }
 
             string filePath = GetFilePath(kind, name);
+            lock (SyncRoot)
             using (var stream = File.Open(filePath, (FileMode)PAO.FI(4108), (FileAccess)PAO.FI(4112), (FileShare)PAO.FI(4116)))
             {
                 // The raw descriptor is only used inside this using block, while the stream keeps
@@ -372,9 +373,9 @@ namespace HidSharp.Platform
                 Array.Copy(BitConverter.GetBytes(value.ReferenceCount), PAO.FI(7684), buffer, PAO.FI(7688), PAO.FI(7692));
                 Array.Copy(BitConverter.GetBytes(value.Counter), PAO.FI(7696), buffer, PAO.FI(7700), PAO.FI(7704));
                 Array.Copy(BitConverter.GetBytes(value.MatchedCounter), PAO.FI(7708), buffer, PAO.FI(7712), PAO.FI(7716));
-                // Compares the new Counter with the previous MatchedCounter, so after
-                // AdvanceCounter the local event follows whether the counters now differ.
-                SetSignaled((value.Counter == state.MatchedCounter ? 1 : 0) == PAO.FI(7720));
+                // Compares the new Counter with the new MatchedCounter, so the local event
+                // follows whether the counters in the written record match.
+                SetSignaled((value.Counter == value.MatchedCounter ? 1 : 0) == PAO.FI(7720));
                 return notify;
             }
 
@@ -479,6 +480,7 @@ namespace HidSharp.Platform
 
             public override void Dispose()
             {
+                if (_watch == null) { return; }
                 _manager.Unregister(ref _watch);
                 Update(RemoveReference);
             }
