@@ -3,7 +3,7 @@ namespace HidSharp.Platform
     internal abstract class SysHidStream : HidStream
     {
         /// <summary>
-        /// Each platform releases its native handle here; it is called only from HandleClose.
+        /// Each platform releases its native handle here; it is called only from HandleClose or HandleRelease.
         /// </summary>
         abstract internal void HandleFree();
 
@@ -12,7 +12,7 @@ namespace HidSharp.Platform
         internal void HandleInitAndOpen() { _refCountHelper.HandleInitAndOpen(); }
         internal bool HandleAcquire() { return _refCountHelper.HandleAcquire(); }
         internal bool HandleAcquireIfOpen() { return _refCountHelper.HandleAcquireIfOpen(); }
-        internal void HandleRelease() { _refCountHelper.HandleRelease(); }
+        internal void HandleRelease() { if (_refCountHelper.HandleRelease()) { HandleFree(); } }
         
         internal void HandleClose()
         {
