@@ -72,6 +72,7 @@ namespace HidSharp.Platform.SystemEvents
             }
 
             string lockPath = GetLockPath(kind, name);
+            lock (SyncRoot)
             using (var lockFile = File.Open(lockPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 int lockHandle = (int)lockFile.SafeFileHandle.DangerousGetHandle();
@@ -503,6 +504,7 @@ namespace HidSharp.Platform.SystemEvents
 
             public override void Dispose()
             {
+                if (_watch == null) { return; }
                 _manager.RemoveCallback(ref _watch);
                 Update(Close);
             }
