@@ -85,7 +85,15 @@ namespace HidSharp.Platform.Unix
 			// The handle must be stored before ApplySettings, which does nothing while the handle
 			// is negative.
 			InitializeStream();
-			ApplySettings();
+			try
+			{
+				ApplySettings();
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
 		}
 		
 		protected override void Dispose(bool disposing)
