@@ -178,6 +178,17 @@ namespace HidSharp.Platform.Usb
                 base.RemoveItem(index);
                 _report.InvalidateBitCount();
             }
+
+            protected override void SetItem(int index, HidReportField item)
+            {
+                // Rejects a field that already belongs to a report, unless it is the one being replaced.
+                Throw.If.Null(item).False(item.Report == null || item == this[index]);
+
+                this[index].Report = null;
+                item.Report = _report;
+                base.SetItem(index, item);
+                _report.InvalidateBitCount();
+            }
         }
     }
 }
