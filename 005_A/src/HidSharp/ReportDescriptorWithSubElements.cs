@@ -90,6 +90,15 @@ namespace HidSharp
                 base.InsertItem(index, item);
             }
 
+            protected override void SetItem(int index, ReportDescriptor item)
+            {
+                Check.IsNotNull(item);
+                Check.IsTrue(item.Parent == null || item == this[index]);
+                this[index].Parent = null;
+                item.Parent        = _item;
+                base.SetItem(index, item);
+            }
+
             protected override void RemoveItem(int index)
             {
                 this[index].Parent = null;
