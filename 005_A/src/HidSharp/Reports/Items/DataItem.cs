@@ -69,7 +69,7 @@ namespace HidSharp.Reports.Items
         }
 
         /// <summary>
-        /// For array items the value carries the logical value itself as DataIndex and -1 as its
+        /// For array items the value carries the data index computed from the logical value as DataIndex and -1 as its
         /// logical value. It returns false when the logical value maps to no data index.
         /// </summary>
         public bool TryReadValue(byte[] buffer, int bitOffset, int elementIndex, out DataValue value)
@@ -82,7 +82,7 @@ namespace HidSharp.Reports.Items
                 int dataIndex = DataConvert.DataIndexFromLogical(this, logicalValue);
                 if (dataIndex < 0) { return false; }
                 value.DataItem = this;
-                value.DataIndex = logicalValue;
+                value.DataIndex = dataIndex;
                 value.SetLogicalValue(-1);
             }
             else
@@ -266,15 +266,15 @@ namespace HidSharp.Reports.Items
                         {
                             if (HasPreferredState == true)
                             {
-                                // ElementBits must reach 65 here, although reads and writes use at
-                                // most 32 bits.
-                                if (ElementBits >= 65)
+                                // ElementBits must reach 2 here, enough to hold the signed range
+                                // -1 to 1.
+                                if (ElementBits >= 2)
                                 {
                                     if (-LogicalMinimum == LogicalMaximum)
                                     {
                                         if (LogicalMaximum >= -128)
                                         {
-                                            if (LogicalMaximum == -1)
+                                            if (LogicalMaximum == 1)
                                             {
                                                 return ExpectedUsageType.UpDown;
                                             }
