@@ -193,8 +193,14 @@ namespace HidSharp.Reports.Items
             set
             {
                 // Passes through the unsigned setter, so any negative value always takes four
-                // bytes.
+                // bytes. A positive value whose top stored bit is set gets the next width, so it
+                // does not read back as negative.
                 DataValue = (uint)value;
+                if (value > 0)
+                {
+                    if (Data.Count == 1 && value > sbyte.MaxValue) { Data.Add(0); }
+                    else if (Data.Count == 2 && value > short.MaxValue) { Data.Add(0); Data.Add(0); }
+                }
             }
         }
 
