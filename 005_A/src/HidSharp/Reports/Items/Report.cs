@@ -191,6 +191,15 @@ namespace HidSharp.Reports.Items
                 base.RemoveItem(index);
                 _report.InvalidateBitCount();
             }
+
+            protected override void SetItem(int index, DataItem item)
+            {
+                Throw.If.Null(item).False(item.Report == null || item == base[index]);
+                base[index].Report = null;
+                item.Report = _report;
+                base.SetItem(index, item);
+                _report.InvalidateBitCount();
+            }
         }
     }
 }
