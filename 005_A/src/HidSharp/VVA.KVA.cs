@@ -108,7 +108,7 @@ namespace HidSharp
                     Array.Copy(BitConverter.GetBytes(newState.InstanceCount), 0, bytes, 4, 4);
                     Array.Copy(BitConverter.GetBytes(newState.SetCounter), 0, bytes, 8, 4);
                     Array.Copy(BitConverter.GetBytes(newState.ResetCounter), 0, bytes, 12, 4);
-                    SetWaitHandle(newState.SetCounter != state.ResetCounter);
+                    SetWaitHandle(newState.SetCounter != newState.ResetCounter);
 
                     return notify;
                 });
