@@ -71,6 +71,7 @@ namespace HidSharpNET35.Platform
             }
 
             string path = BuildFilePathNormal(directoryName, name);
+            lock (Lock)
             using (FileStream fileStream = File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 int fd = (int)fileStream.SafeFileHandle.DangerousGetHandle();
@@ -87,8 +88,8 @@ namespace HidSharpNET35.Platform
                     catch (IOException) { Thread.Sleep(0); }
                 }
 
-                // The mapped data lives in a second, relative-path file derived from the same
-                // name. Only this file is truncated and mapped.
+                // The mapped data lives in a second file in the same IPC folder, named from the
+                // same hash. Only this file is truncated and mapped.
                 string sharedName = BuildFilePathFailsafe(directoryName, name);
                 int sharedFd;
                 try { sharedFd = native.Retry(() => native.open(sharedName, native.O_RDWR | native.O_CREAT, (6 << 6) | (6 << 3) | (6 << 0))); }
@@ -98,7 +99,8 @@ namespace HidSharpNET35.Platform
                     throw new InvalidOperationException(string.Format("Error opening file {0} for shared lock. errno: {1}", sharedName, native.GetErrno()));
                 }
 
-                native.Retry(() => native.fchmod(sharedFd, (6 << 6) | (6 << 3) | (6 << 0)));
+                try { native.Retry(() => native.fchmod(sharedFd, (6 << 6) | (6 << 3) | (6 << 0))); }
+                catch { }
                 try
                 {
                     // Sizes the file to the record length. A new file reads as all zeros, and the
@@ -233,7 +235,8 @@ namespace HidSharpNET35.Platform
         }
 
         /// <summary>
-        /// Returns a filename deterministically generated from the lock name.
+        /// Returns the full path, in the IPC folder, of a file named deterministically from the
+        /// lock name.
         /// </summary>
         static string BuildFilePathFailsafe(string directory, string lockName)
         {
@@ -242,7 +245,7 @@ namespace HidSharpNET35.Platform
             string sha256 = Convert.ToBase64String(new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(lockName))).
                 Substring(6, 20).Replace('/', '_').Replace('+', '-');
             string filename = string.Format(".{0}.{1}.lock", directory, sha256);
-            return filename;
+            return Path.Combine(BuildFilePath(directory), filename);
         }
 
         /// <summary>
@@ -449,6 +452,7 @@ namespace HidSharpNET35.Platform
 
             public override void Dispose()
             {
+                if (eventObject == null) { return; }
                 defaultIPC.Unregister(ref eventObject);
                 Update(RemoveReference);
             }
