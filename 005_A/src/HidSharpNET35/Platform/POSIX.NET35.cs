@@ -15,7 +15,7 @@ namespace HidSharpNET35.Platform
     {
         static readonly Registration[] EmptyRegistrations = new Registration[0];
 
-        int inotifyFD;
+        int inotifyFD = -1;
         Dictionary<int, Registration[]> watches;
         Thread notifyThread;
 
@@ -39,10 +39,11 @@ namespace HidSharpNET35.Platform
 
             if (mutexName != null)
             {
-                // The inotify descriptor and its reader thread are created once, on the first
-                // watched name. Callers hold Lock here, so this cannot race.
+                // The inotify descriptor is created on the first watched name and kept if adding
+                // that watch fails; the reader thread starts on the first added watch. Callers
+                // hold Lock here, so this cannot race.
                 bool started = notifyThread != null;
-                if (!started)
+                if (inotifyFD < 0)
                 {
                     inotifyFD = LinuxNativeMethods.inotify_init();
                     if (inotifyFD < 0) { throw new InvalidOperationException("Failed to initialize inotify."); }
