@@ -20,8 +20,8 @@ static partial class PosixNative
         /// if the struct layout changes.
         /// </summary>
         public static readonly UIntPtr IoctlQueryInt = MakeRequestCode(72, 1, 4);
-        public static readonly UIntPtr IoctlSetTermiosDrain = MakeDirectionalCode(84, 45, Marshal.SizeOf(typeof(TerminalSettings)));
-        public static readonly UIntPtr IoctlSetTermiosFlush = MakeDirectionalCode(84, 44, Marshal.SizeOf(typeof(TerminalSettings)));
+        public static readonly UIntPtr IoctlSetTermiosDrain = MakeDirectionalCode(84, 44, Marshal.SizeOf(typeof(TerminalSettings)));
+        public static readonly UIntPtr IoctlSetTermiosFlush = MakeDirectionalCode(84, 45, Marshal.SizeOf(typeof(TerminalSettings)));
         public static readonly UIntPtr IoctlGetTermios = MakeRequestCode(84, 42, Marshal.SizeOf(typeof(TerminalSettings)));
         public static readonly UIntPtr IoctlSetTermios = MakeDirectionalCode(84, 43, Marshal.SizeOf(typeof(TerminalSettings)));
         public static readonly UIntPtr IoctlQueryBuffer = MakeReadCode(72, 2, Marshal.SizeOf(typeof(StatusBuffer)));
