@@ -27,14 +27,35 @@ public class RuleTests : IDisposable
     [Fact]
     public void ExpressionsResolveSymbolsReservedWordsAndRegisters()
     {
-        var (ok, lst, _, asm) = Assemble(".equ a 2\n.equ b (a+1)*3-one\n.equ c -a*2+3*4\n.equ d b/4\n    ldi r0, b+1\n    ldi r1, r3*2\n");
+        var (ok, lst, _, asm) = Assemble(".equ a 2\n.equ b (a+1)*3-one\n.equ c -a*2+3*4\n.equ d b/4\n.equ e 2*-a+1\n.equ f one\n    ldi r0, b+1\n    ldi r1, r3*2\n");
 
         Assert.True(ok, lst);
         Assert.Contains("B - Resolved value: 8", lst);
         Assert.Contains("C - Resolved value: 8", lst);
         Assert.Contains("D - Resolved value: 2", lst);
+        Assert.Contains("E - Resolved value: -3", lst);
+        Assert.Contains("F - Resolved value: 1", lst);
         Assert.Equal(0x15000009u, asm.program[0].machine);
         Assert.Equal(0x15010006u, asm.program[1].machine);
+    }
+
+    [Fact]
+    public void FractionsReadTheSameWhereTheDecimalSeparatorIsAComma()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new("de-DE");
+        try
+        {
+            var (ok, lst, table, _) = Assemble(".equ h 0.25*2\n.creg r1 0.5\n    ldf r0, 0.5\n");
+
+            Assert.True(ok, lst);
+            Assert.Equal(0.5m, table.symbolVal("H").Value.rvalue);
+            Assert.Contains("R1(): 0x40000000", lst);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Theory]
@@ -44,6 +65,7 @@ public class RuleTests : IDisposable
     [InlineData(".equ x y\n", "X - Unable to resolve value")]
     [InlineData(".foo x 1\n", "unknown directive FOO")]
     [InlineData(".equ x\n", "missing parameters.")]
+    [InlineData(".equ x 0xZZ\n", "invalid numeric value 0XZZ")]
     public void SymbolErrorsFailTheTable(string source, string message)
     {
         var (ok, lst, _, _) = Assemble(source);
@@ -66,6 +88,7 @@ public class RuleTests : IDisposable
     [Theory]
     [InlineData(".sreg in0 1\n", "not presetable IN0")]
     [InlineData(".sreg pin 300\n", "Register preset value exceeds size")]
+    [InlineData(".sreg pin -200\n", "Register preset value exceeds size")]
     [InlineData(".creg r1 1\n.creg r1 2\n", "multiple preset values to the same register")]
     [InlineData(".creg nosuch 1\n", "preset non-existant register NOSUCH")]
     [InlineData(".rn acc r2\n.rn acc r3\n", "Alt name ACC already in use")]
@@ -73,6 +96,7 @@ public class RuleTests : IDisposable
     [InlineData("    movcs r0, out0\n", "OUT0 is wrong type of register.")]
     [InlineData("    movcm r0, r1\n", "No memory register found by the name of R1")]
     [InlineData("    ldi r0, 70000\n", "invalid range for imm16.")]
+    [InlineData("    ldi r0, 0b12\n", "invalid numeric value")]
     [InlineData("    jz r0, end\nend:\n", "attempting to jump past end of program.")]
     public void RegisterAndOperandRulesAreChecked(string source, string message)
     {
