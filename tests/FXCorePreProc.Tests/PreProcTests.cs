@@ -90,6 +90,15 @@ public class PreProcTests : IDisposable
     }
 
     [Fact]
+    public void CommentRightAfterAWordEndsWithItsLine()
+    {
+        var (code, _, fxo) = Expand("start: nop;first\n.mem buf 10\n");
+
+        Assert.Equal(0, code);
+        Assert.Contains(".MEM\tBUF\t10", fxo);
+    }
+
+    [Fact]
     public void DumpPrintsTheLibrarysSubs()
     {
         File.WriteAllText(Path.Combine(dir, "mylib.fxl"), Library);
