@@ -53,4 +53,56 @@ public class ReportTests
         Assert.True(double.IsNaN(DataConvert.PhysicalFromLogical(signed, 101)));
         Assert.True(DataConvert.IsLogicalOutOfRange(nibble, -1));
     }
+
+    // An array item's value lands at the data index that its logical value maps to: 1..4 gives 0..3.
+    [Fact]
+    public void ArrayItem_ReadsTheDataIndexOfItsLogicalValue()
+    {
+        var keys = new DataItem { ElementBits = 8, ElementCount = 1, Flags = DataItemFlags.None,
+                                  LogicalMinimum = 1, LogicalMaximum = 4 };
+        var report = new Report { ReportID = 0xC0 };
+        report.DataItems.Add(keys);
+        var read = new List<int>();
+
+        report.Read(new byte[] { 0xC0, 3 }, 0, value => read.Add(value.DataIndex));
+
+        Assert.Equal(new[] { 2 }, read);
+    }
+
+    sealed class OneUsage : Indexes
+    {
+        public override int Count => 1;
+    }
+
+    // Each input report keeps its own value slots, so parsing the second leaves the first's values.
+    [Fact]
+    public void InputParser_KeepsEachReportsValuesApart()
+    {
+        var device = new DeviceItem();
+        foreach (byte id in new byte[] { 1, 2 })
+        {
+            var report = new Report { ReportID = id, ReportType = ReportType.Input };
+            report.DataItems.Add(new DataItem { ElementBits = 8, ElementCount = 1, Flags = DataItemFlags.Variable,
+                                                LogicalMaximum = 255, Usages = new OneUsage() });
+            device.Reports.Add(report);
+        }
+        var parser = device.CreateDeviceItemInputParser();
+
+        parser.TryParseReport(new byte[] { 1, 5 }, 0, device.Reports[0]);
+        parser.TryParseReport(new byte[] { 2, 7 }, 0, device.Reports[1]);
+
+        Assert.Equal(5, parser.GetValue(0).GetLogicalValue());
+        Assert.Equal(7, parser.GetValue(1).GetLogicalValue());
+    }
+
+    // A positive value whose top bit is set in its fewest bytes still reads back positive.
+    [Fact]
+    public void EncodedItem_SignedValueReadsBackTheSame()
+    {
+        var item = new EncodedItem { ItemType = ItemType.Global, TagForGlobal = GlobalItemTag.LogicalMaximum };
+
+        item.DataValueSigned = 200;
+
+        Assert.Equal(200, item.DataValueSigned);
+    }
 }
