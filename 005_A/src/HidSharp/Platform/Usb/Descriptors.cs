@@ -252,12 +252,12 @@ namespace HidSharp.Platform.Usb
                 }
                 else if (value >= sbyte.MinValue && value <= sbyte.MaxValue)
                 {
-                    this.Value = (uint)(sbyte)value;
+                    this.Value = (uint)(byte)value;
                     if (value < YUV.DF(5912)) { Items.Add((byte)YUV.DF(5916)); }
                 }
                 else if (value >= short.MinValue && value <= short.MaxValue)
                 {
-                    this.Value = (uint)(short)value;
+                    this.Value = (uint)(ushort)value;
                     if (value < YUV.DF(5928)) { Items.Add((byte)YUV.DF(5932)); Items.Add((byte)YUV.DF(5936)); }
                 }
                 else
