@@ -126,8 +126,16 @@ namespace A
             // DE is stored only once all queries passed, so a negative DE always means no open
             // handle.
             this.DE = handle;
-            this.FC();
-            this.VC();
+            try
+            {
+                this.FC();
+                this.VC();
+            }
+            catch
+            {
+                this.Dispose();
+                throw;
+            }
         }
         protected override void Dispose(bool disposing)
         {
