@@ -51,8 +51,16 @@ namespace HidSharp.Platform.Linux
             _termios = _originalTermios;
             libc.cfmakeraw(ref _termios);
             _handle = handle;
-            InitializeHandle();
-            UpdateSettings();
+            try
+            {
+                InitializeHandle();
+                UpdateSettings();
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
         }
 
         protected override void Dispose(bool disposing)
