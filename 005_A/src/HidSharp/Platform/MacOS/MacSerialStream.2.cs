@@ -59,10 +59,18 @@ namespace HidSharp.Platform.MacOS
             MacNative.Cfmakeraw(ref _newSettings);
 
             _handle = handle;
-            NativeInit();
-            // The handle is stored before UpdateSettings, which returns early while the handle is
-            // negative.
-            UpdateSettings();
+            try
+            {
+                NativeInit();
+                // The handle is stored before UpdateSettings, which returns early while the
+                // handle is negative.
+                UpdateSettings();
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
         }
 
         protected override void Dispose(bool disposing)
