@@ -53,8 +53,16 @@ namespace HidSharp
             _newTermios = _oldTermios;
             MacNativeMethods.Cfmakeraw(ref _newTermios);
             _handle = state.Handle;
-            HandleInitAndOpen();
-            UpdateSettings();
+            try 
+            {
+                HandleInitAndOpen();
+                UpdateSettings();
+            }
+            catch 
+            {
+                Close();
+                throw;
+            }
         }
 
         /// <summary>
