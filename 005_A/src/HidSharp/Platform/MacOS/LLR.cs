@@ -59,10 +59,18 @@ namespace HidSharp.Platform.MacOS
             _rawSettings = _originalSettings;
             JGR.FX(ref _rawSettings);
             _handle = handle;
-            MX();
-            // _settingsChanged is set in this constructor, so the first UpdateSettings call
-            // applies the default settings.
-            UpdateSettings();
+            try
+            {
+                MX();
+                // _settingsChanged is set in this constructor, so the first UpdateSettings call
+                // applies the default settings.
+                UpdateSettings();
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
         }
 
         protected override void Dispose(bool disposing)
