@@ -48,8 +48,16 @@ namespace HidSharp.Platform.MacOS
             WW = dk;
             UIK.IW(ref WW);
             dn = handle;
-            XW();
-            RW();
+            try
+            {
+                XW();
+                RW();
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
         }
 
         protected override void Dispose(bool disposing)
