@@ -32,6 +32,11 @@ namespace A
 				int value = this.ReadByte();
 				if (value < 0)
 				{
+					if (list.Count == 0)
+					{
+						return null;
+					}
+					matched = 0;
 					break;
 				}
 				list.Add((byte)value);
@@ -43,11 +48,26 @@ namespace A
 					}
 					break;
 				}
-				// A mismatch resets the match without rechecking the current byte. For example,
-				// with "ab" the input "aab" does not match at the second a.
+				// On a mismatch the match restarts from the longest tail of the bytes read, this
+				// byte included, that is a prefix of the separator.
+				int previous = matched;
 				matched = 0;
+				for (int length = previous; length > 0; length--)
+				{
+					int offset = list.Count - length;
+					int i = 0;
+					while (i < length && list[offset + i] == bytes[i])
+					{
+						i++;
+					}
+					if (i == length)
+					{
+						matched = length;
+						break;
+					}
+				}
 			}
-			// At end of stream, a partial separator match at the tail is also removed.
+			// At end of stream, a partial separator match at the tail is kept.
 			list.RemoveRange(list.Count - matched, matched);
 			return this.WS.GetString(list.ToArray());
 		}
