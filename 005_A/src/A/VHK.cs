@@ -57,8 +57,8 @@ namespace A
             while ((value = ReadByte()) >= 0)
             {
                 readBytes.Add((byte)value);
-                // matched counts how many separator bytes have been seen in a row; a mismatch
-                // resets it to zero.
+                // matched counts how many separator bytes end the bytes read; on a mismatch it
+                // falls back to the longest tail, this byte included, that starts the separator.
                 if (value == lineSeparator[matched])
                 {
                     if (++matched == lineSeparator.Length)
@@ -68,11 +68,35 @@ namespace A
                 }
                 else
                 {
+                    int previous = matched;
                     matched = 0;
+                    for (int length = previous; length > 0; length--)
+                    {
+                        int offset = readBytes.Count - length;
+                        int i = 0;
+                        while (i < length && readBytes[offset + i] == lineSeparator[i])
+                        {
+                            i++;
+                        }
+                        if (i == length)
+                        {
+                            matched = length;
+                            break;
+                        }
+                    }
                 }
             }
 
-            // Drops the matched separator bytes, including a partial match left at end of stream.
+            if (value < 0)
+            {
+                if (readBytes.Count == 0)
+                {
+                    return null;
+                }
+                matched = 0;
+            }
+
+            // Drops the matched separator bytes; a partial match left at end of stream is kept.
             readBytes.RemoveRange(readBytes.Count - matched, matched);
             return TextEncoding.GetString(readBytes.ToArray());
         }
