@@ -12,7 +12,7 @@ namespace HidSharp.Platform.SystemEvents
     /// </summary>
     sealed class LinuxEventManager : UnixEventManager
     {
-        int _inotify;
+        int _inotify = -1;
         Dictionary<int, Watch> _watches;
         Thread _thread;
 
@@ -35,7 +35,7 @@ namespace HidSharp.Platform.SystemEvents
                 // The inotify descriptor and reader thread are created on the first watch that has
                 // a path, and are never released.
                 bool started = _thread != null;
-                if (!started)
+                if (_inotify < 0)
                 {
                     _inotify = LinuxNativeMethods.InotifyInit();
                     if (_inotify < 0) { throw new InvalidOperationException(StringTable.Get(8317)); }
