@@ -8,7 +8,7 @@ namespace HidSharp
 {
     sealed class LinuxEventManager : PosixEventManager
     {
-        int _fd;
+        int _fd = -1;
         Dictionary<int, Registration> _registrations;
         Thread _thread;
 
@@ -34,7 +34,7 @@ namespace HidSharp
             {
                 bool started = _thread != null;
 
-                if (!started)
+                if (_fd < 0)
                 {
                     // A single inotify descriptor is created on the first watched registration and
                     // shared by all watches after it.
