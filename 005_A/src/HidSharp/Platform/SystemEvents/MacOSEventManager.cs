@@ -40,7 +40,7 @@ namespace HidSharp.Platform.SystemEvents
                 // The port and receive thread are created on the first watch that has a name;
                 // every registration shares this one port.
                 bool started = _thread != null;
-                if (!started)
+                if (_port == 0)
                 {
                     if (MacOSNativeMethods.MachPortAllocate(MacOSNativeMethods.MachTaskSelf(), 1, out _port) != 0)
                     {
