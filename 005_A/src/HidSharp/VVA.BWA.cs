@@ -40,7 +40,7 @@ namespace HidSharp
             {
                 bool started = _thread != null;
 
-                if (!started)
+                if (_port == 0)
                 {
                     // One Mach receive port is allocated on first use, and every notify token
                     // delivers to it.
