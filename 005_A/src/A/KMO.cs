@@ -62,6 +62,15 @@ namespace A
                 base.RemoveItem(index);
                 report.Invalidate();
             }
+
+            protected override void SetItem(int index, BNO item)
+            {
+                RQO.EX(RQO.EX<BNO>(ZQO.EX, item), item.Report == null || item == base[index]);
+                base[index].Report = null;
+                item.Report = report;
+                base.SetItem(index, item);
+                report.Invalidate();
+            }
         }
 
         private bool lengthValid;
