@@ -109,6 +109,14 @@ namespace A
                 this[index].IT = null;
                 base.RemoveItem(index);
             }
+
+            protected override void SetItem(int index, XGA item)
+            {
+                OYA.QB(OYA.EB<XGA>(PYA.QB, item), item.IT == null || item == this[index]);
+                this[index].IT = null;
+                item.IT = _owner;
+                base.SetItem(index, item);
+            }
         }
     }
 }
