@@ -78,6 +78,14 @@ namespace A
                 this[index].KB = null;
                 base.RemoveItem(index);
             }
+
+            protected override void SetItem(int index, BBL item)
+            {
+                OYA.QB(OYA.EB<BBL>(PYA.QB, item), item.KB == null || item == this[index]);
+                this[index].KB = null;
+                item.KB = _owner;
+                base.SetItem(index, item);
+            }
         }
     }
 }
