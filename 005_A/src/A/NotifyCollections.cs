@@ -254,6 +254,12 @@ namespace A
 
 			protected override void RemoveItem(int index)
 			{ this[index].Parent = null; base.RemoveItem(index); }
+
+			protected override void SetItem(int index, CAR item)
+			{
+				PYR.EQ(PYR.EQ(JYR.Start, item), item.Parent == null || item == this[index]);
+				this[index].Parent = null; item.Parent = _owner; base.SetItem(index, item);
+			}
 		}
 	}
 
@@ -291,6 +297,12 @@ namespace A
 
 			protected override void RemoveItem(int index)
 			{ this[index].DeviceItem = null; base.RemoveItem(index); }
+
+			protected override void SetItem(int index, HEL item)
+			{
+				PYR.EQ(PYR.EQ(JYR.Start, item), item.DeviceItem == null || item == this[index]);
+				this[index].DeviceItem = null; item.DeviceItem = _owner; base.SetItem(index, item);
+			}
 		}
 	}
 }
