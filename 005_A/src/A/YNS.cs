@@ -51,6 +51,7 @@ namespace A
             {
                 bool signaled = AsyncWaitHandle.WaitOne();
             }
+            lock (this) { if (waitHandle != null) { waitHandle.Close(); waitHandle = null; } }
             // Rethrowing the stored exception replaces its original stack trace.
             if (Error != null) { throw Error; } return Result;
         }
