@@ -37,7 +37,7 @@ namespace A {
     T WaitForResult() {
       // The loop rechecks IsCompleted because the handle may be created only after completion,
       // already signalled.
-      while (true) { if (IsCompleted) { if (Error != null) throw Error; return Result; } AsyncWaitHandle.WaitOne(); }
+      while (true) { if (IsCompleted) { lock (this) if (_waitHandle != null) { _waitHandle.Close(); _waitHandle = null; } if (Error != null) throw Error; return Result; } AsyncWaitHandle.WaitOne(); }
     }
 
     internal static T EndOperation(IAsyncResult asyncResult) { CXE.LD<IAsyncResult>(NXE.LD, asyncResult); return ((FLE<T>)asyncResult).WaitForResult(); }
