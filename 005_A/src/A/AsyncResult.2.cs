@@ -195,6 +195,14 @@ namespace A
 			{
 				if (this.IsCompleted)
 				{
+					lock (this)
+					{
+						if (this._waitHandle != null)
+						{
+							this._waitHandle.Close();
+							this._waitHandle = null;
+						}
+					}
 					if (this.Error != null)
 					{
 						throw this.Error;
