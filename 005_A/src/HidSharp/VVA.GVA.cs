@@ -32,6 +32,8 @@ namespace HidSharp
 
             public override void Dispose()
             {
+                if (_callbackHandle == null)
+                    return;
                 _manager.RemoveCallback(ref _callbackHandle);
                 Update(Decrement);
             }
