@@ -24,7 +24,7 @@ namespace HidSharp.Platform
         /// </summary>
         static readonly Watch[] NoWatches = new Watch[PAO.FI(4376)];
 
-        int _inotify;
+        int _inotify = -1;
         Dictionary<int, Watch[]> _watches;
         Thread _thread;
 
@@ -49,7 +49,7 @@ namespace HidSharp.Platform
                 // The inotify instance and reader thread are created lazily on the first watch
                 // with a file path; a mutex alone never creates them.
                 bool started = (_thread == null ? 1 : 0) == PAO.FI(4304);
-                if (!started)
+                if (_inotify < PAO.FI(4308))
                 {
                     _inotify = KYW.DF();
                     if (_inotify < PAO.FI(4308)) { throw new InvalidOperationException(YAO.AI(8876)); }
