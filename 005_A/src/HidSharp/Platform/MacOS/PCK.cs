@@ -84,7 +84,7 @@ namespace HidSharp.Platform.MacOS
                 // WW is re-read on every pass and woken again until the read thread exits. If Join
                 // throws, the loop stops waiting.
                 runLoop = WW;
-                UIK.GW(runLoop);
+                if (runLoop != IntPtr.Zero) { UIK.GW(runLoop); }
                 try { if (ee.Join(TUK.IW(1376))) { break; } }
                 catch { break; }
             }
