@@ -109,11 +109,12 @@ namespace HidSharp.Platform.Windows
             catch { }
 
             // Repeatedly stops the read run loop and waits a short time for the read thread, since
-            // the run loop may not exist yet when first stopped.
+            // the run loop may not exist yet on the first pass.
             while (true)
             {
                 nint runLoop = _readRunLoop;
-                JGR.OX(runLoop);
+                if (runLoop != IntPtr.Zero)
+                    JGR.OX(runLoop);
 
                 try
                 {
