@@ -13,7 +13,7 @@ namespace HidSharp.Platform.Linux
         byte[] _reportDescriptor;
         int _maxInput, _maxOutput, _maxFeature;
         bool _reportsUseID;
-#if LINUXHIDDEVICE_UDEV_WRAPPER // The rest is a repeat written against a udev wrapper (Udev, Numbers, Texts) that no file holds; LinuxHidDevice.2.cs is built.
+#if LINUXHIDDEVICE_UDEV_WRAPPER // The rest is a repeat written against a udev wrapper (Udev, Numbers, Texts) that no file holds; LinuxHidDevice.Libudev.cs is built.
         string _interfacePath;
         int _interfaceNumber;
         UsbInterface _interface;
