@@ -242,7 +242,7 @@ namespace FXCoreAsm
               if (thesymbol.value.StartsWith("0b", StringComparison.InvariantCultureIgnoreCase))
               {
                 thesymbol.resolved = true;
-                thesymbol.rvalue = (int)Convert.ToInt32(thesymbol.value.Substring(2).Replace("_", ""), 2);
+                thesymbol.rvalue = Convert.ToInt32(thesymbol.value.Substring(2).Replace("_", ""), 2);
                 thesymbol.subtype = symsubtype.BIN;
               }
               }
