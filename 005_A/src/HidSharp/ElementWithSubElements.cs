@@ -76,13 +76,8 @@ namespace HidSharp
             protected override void SetItem(int index, Element item)
             {
                 Check.IsNotNull(item);
-                var old = this[index];
-                old.Parent = null;
-                if (item.Parent != null)
-                {
-                    old.Parent = _item;
-                    Check.IsTrue(false);
-                }
+                Check.IsTrue(item.Parent == null || item == this[index]);
+                this[index].Parent = null;
                 item.Parent = _item;
                 base.SetItem(index, item);
             }
