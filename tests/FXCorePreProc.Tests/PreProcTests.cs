@@ -26,6 +26,7 @@ public class PreProcTests : IDisposable
         <sub>
         <name>useglobal</name>
         <desc>Reads the program's own buf</desc>
+        <!-- no parameters -->
         <code>
         rddel r5, buf
         </code>

@@ -266,7 +266,7 @@ class Program
 
                                 // Only child elements named "param" are printed; the sub's name,
                                 // desc and code children are skipped here.
-                                foreach (XmlElement parmElement in childNode)
+                                foreach (XmlNode parmElement in childNode)
                                 {
                                     if (parmElement.Name.Equals("param", StringComparison.InvariantCultureIgnoreCase))
                                     {
