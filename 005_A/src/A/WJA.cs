@@ -67,14 +67,14 @@ namespace A
             this.AddRef(current[index]);
           for (int index = ATL.EB(7164); index < previous.Length; index += ATL.EB(7168))
             this.Release(previous[index]);
+          // The new snapshot becomes the baseline only after its references are counted, and under
+          // the same lock, so the next refresh releases exactly what this one added.
+          previous = current;
         }
         finally
         {
           Monitor.Exit((object) this.refCounts);
         }
-        // The new snapshot becomes the baseline only after its references are counted, so the next
-        // refresh releases exactly what this one added.
-        previous = current;
         this.RaiseIfChanged();
       };
       // Each added source contributes a check to the FB property, which is true if any source
