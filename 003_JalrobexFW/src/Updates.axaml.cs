@@ -51,6 +51,9 @@ namespace Jalrobex.FW
             try
             {
                 string url = DeviceManager.updateChecker.Url;
+                // Only a web address is opened; any other link goes to the message below instead.
+                if (!Uri.TryCreate(url, UriKind.Absolute, out Uri link) || (link.Scheme != Uri.UriSchemeHttp && link.Scheme != Uri.UriSchemeHttps))
+                    throw new ArgumentException("The download link is not a web address.");
                 // If a plain start fails, a per-platform launcher is tried; on other platforms the
                 // first exception is rethrown to the handlers below.
                 try
@@ -67,9 +70,9 @@ namespace Jalrobex.FW
                         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
                     }
                     else if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
-                        System.Diagnostics.Process.Start("xdg-open", url);
+                        System.Diagnostics.Process.Start("xdg-open", new[] { url });
                     else if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.OSX))
-                        System.Diagnostics.Process.Start("open", url);
+                        System.Diagnostics.Process.Start("open", new[] { url });
                     else
                         throw;
                 }

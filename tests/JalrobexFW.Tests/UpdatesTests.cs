@@ -44,6 +44,17 @@ public class UpdatesTests
     }
 
     [AvaloniaFact]
+    public void A_link_that_is_no_web_address_is_not_opened()
+    {
+        using var sb = new Sandbox(updateXml: Doc("9.1.0").Replace(Url, "downloads.example/fw/setup"));
+        var u = OpenUpdates(sb);
+        var opened = sb.FakeOpener();
+        Click(u.Download);
+        Assert.False(File.Exists(opened));
+        Assert.StartsWith("Failed to open, try opening downloads.example/fw/setup", sb.Boxes.Single().Text);
+    }
+
+    [AvaloniaFact]
     public void The_current_version_finds_no_new_one()
     {
         using var sb = new Sandbox(updateXml: Doc("2.4.0.0"));
